@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.IO;
 
-using Wellalor.LEngine.Helpers;
-using Wellalor.Game.Implements;
 using Wellalor.Game.Database;
 using Wellalor.Game.Script;
 using Wellalor.State;

@@ -8,11 +8,8 @@ using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
-using Wellalor.Character;
 using Wellalor.Data;
 using Wellalor.Game.Behavior;
-using Wellalor.Game.Event;
-using Wellalor.Game.Object;
 using Wellalor.Game.Script;
 using Wellalor.Game.Weapon;
 using Wellalor.Graphics;

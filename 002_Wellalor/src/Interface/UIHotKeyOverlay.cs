@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Wellalor.Game;
 using Wellalor.Graphics;
-using Wellalor.PlayerController;
-using Wellalor.Weapon;
 
 namespace Wellalor.Interface
 {

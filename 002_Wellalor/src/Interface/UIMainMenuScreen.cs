@@ -7,12 +7,10 @@ using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Audio;
 
-using Glib.Windows.Forms;
 
 using Wellalor;
 using Wellalor.Manager;
 using Wellalor.Interface;
-using Wellalor.Physics;
 using Wellalor.Graphics;
 using Wellalor.State;
 using Wellalor.Game.Database;

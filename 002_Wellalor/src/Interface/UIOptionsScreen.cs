@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Wellalor.State;
-using Wellalor.Utility;
 using Wellalor.Interface;
 
 namespace Wellalor.Interface

@@ -10,7 +10,6 @@ using Wellalor.Game;
 using Wellalor.Manager;
 using Wellalor.Graphics;
 
-using KSubPixel;
 
 namespace Wellalor.Interface
 {

@@ -1,19 +1,14 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 
 using Wellalor.State;
 using Wellalor.Graphics;
-using Wellalor.Graphics.Effects;
 using Wellalor.Manager;
-using Wellalor.Entity;
-using Wellalor.Logic.Siege;
 using Wellalor.Data;
 
 namespace Wellalor.Interface {

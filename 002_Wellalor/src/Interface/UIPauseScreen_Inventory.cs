@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Wellalor.Game;
-using Wellalor.Game.Model;
 using Wellalor.Game.Database;
 using Wellalor.Graphics;
 using Wellalor.Manager;

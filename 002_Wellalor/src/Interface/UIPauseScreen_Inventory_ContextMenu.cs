@@ -3,13 +3,9 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Wellalor;
-using Wellalor.Aux;
 using Wellalor.Manager;
 using Wellalor.Graphics;
-using Wellalor.Audio;
-using Wellalor.Profile;
 using Wellalor.State;
-using Wellalor.Hardware;
 
 namespace Wellalor.Interface
 {

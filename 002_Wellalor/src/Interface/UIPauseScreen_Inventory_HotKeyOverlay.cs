@@ -1,10 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Wellalor.Game.CPlayerState;
 using Wellalor.Graphics;
 using Wellalor.Manager;
-using Wellalor.Manager.Manager_Media;
 
 namespace Wellalor.Interface
 {

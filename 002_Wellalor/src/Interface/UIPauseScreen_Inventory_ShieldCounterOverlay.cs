@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Wellalor.Game;
 using Wellalor.Manager;
 using Wellalor.Graphics;
-using Wellalor.Extensions;
 using Wellalor.Interface;
 
 namespace Wellalor.Interface

@@ -10,7 +10,6 @@ using Wellalor.Graphics;
 using Wellalor.State;
 
 #if DEBUG
-using Wellalor.Edit;
 #endif
 
 using Microsoft.Xna.Framework;

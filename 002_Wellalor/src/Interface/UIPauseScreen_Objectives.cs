@@ -4,18 +4,15 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Wellalor;
-using Wellalor.Util;
 using Wellalor.Manager;
 using Wellalor.Interface;
 using Wellalor.Game;
 using Wellalor.State;
 using Wellalor.Graphics;
-using Wellalor.Physics;
 namespace Wellalor.Interface
 {
     /// <summary>

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Media;
 using Wellalor;
-using Wellalor.Util;
 
 namespace Wellalor.Manager
 {

@@ -13,7 +13,6 @@ using Wellalor.Game;
 using Wellalor.Game.Database;
 using Wellalor.Data;
 using Wellalor.Interface;
-using Wellalor.Interface.Library;
 using Wellalor.Interface.Hacking;
 
 using Wellalor.Game.Behavior;

@@ -1,6 +1,5 @@
 using Wellalor.Data;
 using Wellalor.Game.Behavior;
-using Wellalor.Graph;
 using Microsoft.Xna.Framework;
 
 namespace Wellalor.Game.AI_Modules

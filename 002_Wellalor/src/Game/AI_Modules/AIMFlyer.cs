@@ -1,9 +1,7 @@
 using System;
 using Wellalor.Data;
 using Wellalor.Game.Behavior;
-using Wellalor.Game.Content;
 using Wellalor.Manager;
-using Wellalor.Physics;
 using Microsoft.Xna.Framework;
 
 namespace Wellalor.Game.AI_Modules

@@ -3,9 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
-using Wellalor.Xna.Framework.Entities;
-using Wellalor.Game.Properties;
-using Wellalor.Game.Lights;
 using Wellalor.Graphics;
 using Wellalor.Game.Behavior;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using Wellalor.Util;
 using Wellalor.Data;
 using Wellalor.Game.Behavior;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Wellalor;
 using Wellalor.Data;
-using Wellalor.Game.Particles;
 using Wellalor.Game.Weapon;
 
 namespace Wellalor.Game.Behavior

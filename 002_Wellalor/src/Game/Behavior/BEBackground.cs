@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Content;
 using Wellalor;
 using Wellalor.Data;
 using Wellalor.Graphics;
-using Wellalor.Audio;
 
 namespace Wellalor.Game.Behavior
 {

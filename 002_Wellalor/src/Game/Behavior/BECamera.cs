@@ -4,21 +4,9 @@ using Microsoft.Xna.Framework;
 
 using Wellalor.Graphics;
 using Wellalor.Data;
-using Wellalor.Util;
 
-using Wellalor.Game.Level;
 using Wellalor.Game.Database;
-using Wellalor.Game.GameState;
 using Wellalor.Manager;
-using Wellalor.Audio;
-using Wellalor.Game.Projectile;
-using Wellalor.Game.Actor;
-using Wellalor.Game.Misc;
-using Wellalor.Game.Player;
-using Wellalor.Game.Pickup;
-using Wellalor.Game.Skill;
-using Wellalor.Game.Progress;
-using Wellalor.Game.Puzzle;
 
 namespace Wellalor.Game.Behavior
 {

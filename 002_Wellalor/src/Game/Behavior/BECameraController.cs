@@ -2,20 +2,8 @@ using System;
 using Microsoft.Xna.Framework;
 
 using Wellalor.Graphics;
-using Wellalor.Util;
-using Wellalor.Game.Level;
 using Wellalor.Game.Database;
-using Wellalor.Game.GameState;
 using Wellalor.Manager;
-using Wellalor.Audio;
-using Wellalor.Game.Projectile;
-using Wellalor.Game.Actor;
-using Wellalor.Game.Misc;
-using Wellalor.Game.Player;
-using Wellalor.Game.Pickup;
-using Wellalor.Game.Skill;
-using Wellalor.Game.Progress;
-using Wellalor.Game.Puzzle;
 using Wellalor.Data;
 
 namespace Wellalor.Game.Behavior

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Microsoft.Xna.Framework;
-using Wellalor.Util;
 using Wellalor.Data;
 
 namespace Wellalor.Game.Behavior

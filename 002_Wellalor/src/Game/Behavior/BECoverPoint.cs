@@ -3,7 +3,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using Wellalor.AI;
 using Wellalor.Data;
 using Wellalor.Graphics;
 

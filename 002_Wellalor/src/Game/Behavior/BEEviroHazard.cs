@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using Wellalor.Data;
-using Wellalor.Collections;
-using Wellalor.FileTasks;
-using Wellalor.Attributes;
-using Wellalor.Algorithms.MathEx;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;

@@ -1,5 +1,4 @@
 using System;
-using Wellalor.Util;
 using Wellalor.Data;
 
 namespace Wellalor.Game.Behavior

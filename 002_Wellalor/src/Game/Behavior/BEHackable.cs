@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework;
 
 using Wellalor.Graphics;
 using Wellalor.Data;
-using Wellalor.Game.GameState;
-using Wellalor.Game.Player;
 using Wellalor.Manager;
 
 namespace Wellalor.Game.Behavior

@@ -13,7 +13,6 @@ using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Media;
 
 using Wellalor.Graphics;
-using Wellalor.Collision;
 
 
 namespace Wellalor.Game.Behavior

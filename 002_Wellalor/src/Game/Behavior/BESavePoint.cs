@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Media;
-using Wellalor.Util;
 using Wellalor.Data;
 using Wellalor.Graphics;
 using System.ComponentModel;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.GamerServices;
-using Wellalor.Util;
 using Wellalor.Data;
 using Wellalor.Manager;
 using Wellalor.Graphics;

@@ -3,13 +3,6 @@ using System.IO;
 using System.ComponentModel;
 using Microsoft.Xna.Framework.Graphics;
 using Wellalor.Data;
-using Wellalor.Input.GamePad;
-using Wellalor.Language;
-using Wellalor.SceneGraph;
-using Wellalor.Test.SpecialTests;
-using Wellalor.UI;
-using Wellalor.Utilities;
-using Color = Wellalor.Utilities.Color;
 using Microsoft.Xna.Framework.Input;
 
 namespace Wellalor.Game.Database

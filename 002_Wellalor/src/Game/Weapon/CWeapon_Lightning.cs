@@ -9,8 +9,6 @@ using Microsoft.Xna.Framework.Input;
 
 using Wellalor;
 using Wellalor.Data;
-using Wellalor.Implement;
-using Wellalor.Resource;
 using Wellalor.Game.Behavior;
 
 using Viewport = Microsoft.Xna.Framework.Graphics.Viewport;

@@ -1,0 +1,1 @@
+namespace Microsoft.Xna.Framework.Storage { }
