@@ -8,12 +8,11 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
-using System.Windows.Forms;
-
 using Wellalor;
 using Wellalor.Game;
 using Wellalor.Game.Behavior;
 using Wellalor.State;
+using Wellalor.Data;
 
 
 
@@ -52,9 +51,6 @@ namespace WellalorBelievesAlpha
             Window.AllowUserResizing = false;
             Window.ClientSizeChanged += new
                 EventHandler<EventArgs>(Window_ClientSizeChanged);
-            // The window is a Windows Forms form underneath, so the maximize button can only be
-            // hidden through the form itself.
-            Form form = (System.Windows.Forms.Form)System.Windows.Forms.Control.FromHandle(Window.Handle); form.MaximizeBox = false;
         }
 
         private void Window_ClientSizeChanged(object sender, EventArgs e)
@@ -74,17 +70,12 @@ namespace WellalorBelievesAlpha
         {
             bool playingTestRoom = false;
 
-            // Keeps the window from shrinking below 640x480 through the form, which the XNA window
-            // itself cannot enforce.
-            Control.FromHandle(Window.Handle).MinimumSize =
-                new System.Drawing.Size(640, 480);
-
             // Looks for Data beside the working folder first, then falls back five folders up, as
             // when run from a build output folder.
-            string dataPath = Path.Combine(Directory.GetCurrentDirectory(), "Data\\");
+            string dataPath = Path.Combine(Directory.GetCurrentDirectory(), "Data/");
             if (!Directory.Exists(dataPath))
             {
-                dataPath = Path.Combine(Directory.GetCurrentDirectory(), "..\\..\\..\\..\\..\\Data\\");
+                dataPath = Path.Combine(Directory.GetCurrentDirectory(), "../../../../../Data/");
             }
 
             if (_args.Length > 0)

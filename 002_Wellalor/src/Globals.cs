@@ -17,6 +17,7 @@ using Wellalor.Game.Behavior;
 using Wellalor.Manager;
 using Wellalor.Interface;
 using Wellalor.Graphics;
+using Wellalor.Data;
 
 namespace Wellalor
 {
@@ -34,6 +35,7 @@ namespace Wellalor
         /// </summary>
         public static Vector2 LastAimVector;
 
+        public const float MillisecondsPerSecond = 1000.0f;
         public static bool TogglingScreenResize = false;
         public static bool ChangingRooms = false;
         public static bool EditorMode = false;

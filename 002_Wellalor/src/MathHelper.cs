@@ -10,6 +10,8 @@ namespace Wellalor
 
         public static readonly float DegreesToRadians = (float)Math.PI / 180.0f;
         public static readonly float RadiansToDegrees = 180.0f / (float)Math.PI;
+        public const float Pi = Microsoft.Xna.Framework.MathHelper.Pi;
+        public const float PI = Microsoft.Xna.Framework.MathHelper.Pi;
 
         #endregion Constants
 
@@ -47,6 +49,11 @@ namespace Wellalor
             if (A < Min) return Min;
             else if (A > Max) return Max;
             else return A;
+        }
+
+        public static float Lerp(float Value1, float Value2, float Amount)
+        {
+            return Microsoft.Xna.Framework.MathHelper.Lerp(Value1, Value2, Amount);
         }
 
         public static float Saturate(float A)
@@ -309,7 +316,7 @@ namespace Wellalor
         /// Rotates counter-clockwise about the origin in a Y-up frame; with XNA's Y-down screen
         /// coordinates this appears clockwise.
         /// </summary>
-        public static Vector2 RotatePoint(Vector2 Point, float Angle)
+        public static Vector2 RotatePoint(this Vector2 Point, float Angle)
         {
             float cosTheta = (float)Math.Cos(Angle);
             float sinTheta = (float)Math.Sin(Angle);

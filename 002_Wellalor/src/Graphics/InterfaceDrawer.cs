@@ -380,7 +380,7 @@ namespace Wellalor.Graphics
         }
 
         public static void DrawString (SpriteBatch SpriteBatch, SpriteFont SpriteFont, String Text, Vector2 Position,
-            Color Color, float Rotation, Vector2 Origin, float Scale, SpriteEffects SpriteEffects, float LayerDepth)
+            Color Color, float Rotation, Vector2 Origin, float Scale, SpriteEffects SpriteEffects = SpriteEffects.None, float LayerDepth = 0.0f)
         {
             float InterfaceScale = Globals.InterfaceScale;
 

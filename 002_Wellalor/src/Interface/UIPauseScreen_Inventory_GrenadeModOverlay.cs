@@ -134,8 +134,8 @@ namespace Wellalor.Interface
         {
             // Wraps to 420 px at each font's scale, and the line count sets how far Draw moves the
             // description down.
-            _Name = InterfaceDrawer.DoWordWrap(Name, 420.0f, Globals.FontBoldGlow, _NameFontScale, out _NameLineCount);
-            _Description = InterfaceDrawer.DoWordWrap(Description, 420.0f, Globals.FontBoldGlow, _DescriptionFontScale, out _DescriptionLineCount);
+            _Name = InterfaceDrawer.DoWordWrap(Name, 420.0f, Globals.FontBoldGlow, _NameFontScale, ref _NameLineCount);
+            _Description = InterfaceDrawer.DoWordWrap(Description, 420.0f, Globals.FontBoldGlow, _DescriptionFontScale, ref _DescriptionLineCount);
         }
 
         public void SetSelectorAreaTarget(Rectangle value)

@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Wellalor.Graphics;
 using Wellalor.Manager;
+using static Wellalor.Game.CPlayerState;
 
 namespace Wellalor.Interface
 {

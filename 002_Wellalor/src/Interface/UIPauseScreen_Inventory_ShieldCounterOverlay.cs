@@ -20,7 +20,7 @@ namespace Wellalor.Interface
         {
             public Rectangle Area;
             public Texture2D Icon;
-            public Database.CSkillEntry ShieldCounterEntry;
+            public Game.Database.CSkillEntry ShieldCounterEntry;
             public bool Available;
             public bool Enabled;
         };
@@ -519,7 +519,7 @@ namespace Wellalor.Interface
         /// Unlock flags for the whole type are cleared, including the passed skill's own unlock.
         /// The grid flags are cleared for every item except the passed skill's.
         /// </summary>
-        public void DeactivateAllOfType(Database.CSkillEntry SkillEntry)
+        public void DeactivateAllOfType(Game.Database.CSkillEntry SkillEntry)
         {
             string ShieldCounterType = SkillEntry.ShieldCounterType;
 
@@ -544,7 +544,7 @@ namespace Wellalor.Interface
             }
         }
         
-        public void ActivateAllOfType(Database.CSkillEntry SkillEntry)
+        public void ActivateAllOfType(Game.Database.CSkillEntry SkillEntry)
         {
             string ShieldCounterType = SkillEntry.ShieldCounterType;
 

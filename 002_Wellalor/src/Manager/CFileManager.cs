@@ -79,6 +79,39 @@ namespace Wellalor.Manager
 
         #endregion
 
+        /// <summary>
+        /// Paths here are lowercased and joined with backslashes, as on Windows. Where the file
+        /// system uses another separator and is case-sensitive, this finds the file or folder on
+        /// disk whose path matches the given one in any case. A path with no match is returned as
+        /// it is, so File.Exists on it stays false.
+        /// </summary>
+        private static string FindOnDisk(string WindowsPath)
+        {
+            if (Path.DirectorySeparatorChar == '\\')
+                return WindowsPath;
+
+            string[] Parts = WindowsPath.Split('\\', '/');
+            string Found = (Parts[0] == "") ? "/" : ".";
+            for (int i = (Parts[0] == "") ? 1 : 0; i < Parts.Length; i++)
+            {
+                if (Parts[i] == "")
+                    continue;
+
+                string Exact = Path.Combine(Found, Parts[i]);
+                if (File.Exists(Exact) || Directory.Exists(Exact) || !Directory.Exists(Found))
+                {
+                    Found = Exact;
+                    continue;
+                }
+
+                string Match = Directory.EnumerateFileSystemEntries(Found).FirstOrDefault(
+                    Entry => string.Equals(Path.GetFileName(Entry), Parts[i], StringComparison.OrdinalIgnoreCase));
+                Found = Match ?? Exact;
+            }
+
+            return Found;
+        }
+
         #region " Member Variables "
 
         List<string> _DataFolderList = new List<string>();
@@ -109,7 +142,7 @@ namespace Wellalor.Manager
             for (int i = _DataFolderList.Count - 1; i >= 0; i--)
             {
                 string DataFolder = _DataFolderList[i].Replace('/', '\\');
-                string FullPath = Path.Combine(DataFolder, FileName);
+                string FullPath = FindOnDisk(Path.Combine(DataFolder, FileName));
 
                 if (File.Exists(FullPath))
                 {
@@ -163,7 +196,7 @@ namespace Wellalor.Manager
             for (int i = _DataFolderList.Count - 1; i >= 0; i--)
             {
                 string DataFolder = _DataFolderList[i].Replace('/', '\\');
-                string FullPath = Path.Combine(DataFolder, FileName);
+                string FullPath = FindOnDisk(Path.Combine(DataFolder, FileName));
 
                 if (File.Exists(FullPath))
                 {
@@ -181,7 +214,7 @@ namespace Wellalor.Manager
             for (int i = _DataFolderList.Count - 1; i >= 0; i--)
             {
                 string DataFolder = _DataFolderList[i].Replace('/', '\\');
-                string FullPath = Path.Combine(DataFolder, FileName.Replace('/','\\'));
+                string FullPath = FindOnDisk(Path.Combine(DataFolder, FileName.Replace('/','\\')));
 
                 if (File.Exists(FullPath))
                 {

@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using System.Diagnostics;
 using Wellalor.State;
+using Wellalor.Data;
 
 namespace Wellalor.Manager
 	{

@@ -236,7 +236,7 @@ namespace Wellalor.Game.Behavior
 
             if (_Opacity > 0)
             {
-                Color StringColor = Color.White * _Opacity;
+                Color StringColor = Microsoft.Xna.Framework.Color.White * _Opacity;
                 Color Color = Color.White * _Opacity;
                 Vector2 Location = _GameObject.CenterWorld;
                 // While fading in, the label slides up from 50 px lower; at _Opacity 0.5 it sits
@@ -308,7 +308,7 @@ namespace Wellalor.Game.Behavior
                 }
                 Vector2 InputLocation = Pos2;
 
-                SceneDrawer.AddString(EBlendMode.Hud, Globals.FontBoldOutline, DisplayName, Pos, Color, 0, TextSize * 0.5f, ScaleAdjust);
+                SceneDrawer.AddString(EBlendMode.Hud, Globals.FontBoldOutline, DisplayName, Pos, Color, 0, TextSize * 0.5f, ScaleAdjust, 0);
 
 
 

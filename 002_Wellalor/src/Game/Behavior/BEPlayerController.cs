@@ -17,6 +17,7 @@ using Wellalor.Game.Weapon;
 using Wellalor.Manager;
 
 using Wellalor.Graphics;
+using Wellalor.Data;
 
 namespace Wellalor.Game.Behavior
 {

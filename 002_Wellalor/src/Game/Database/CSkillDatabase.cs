@@ -9,8 +9,8 @@ namespace Wellalor.Game.Database
     public class CSkillDatabase
     {
         // Data
-        public ArrayList SkillEntryList { get { return _SkillEntryList; } } // CSkillEntry
-        private ArrayList _SkillEntryList = new ArrayList(); // CSkillEntry
+        public List<CSkillEntry> SkillEntryList { get { return _SkillEntryList; } } // CSkillEntry
+        private List<CSkillEntry> _SkillEntryList = new List<CSkillEntry>(); // CSkillEntry
         public Dictionary<string, CSkillEntry> SkillEntryDictionary { get { return _SkillEntryDictionary; } }
         private Dictionary<string, CSkillEntry> _SkillEntryDictionary = new Dictionary<string, CSkillEntry>();
 

@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+
+using Microsoft.Xna.Framework;
+
+using Wellalor.Data;
+using Wellalor.Game.AI_Modules;
+
+namespace Wellalor.Game.Behavior
+{
+    /// <summary>
+    /// A turret fixed in place that turns towards what its sensor finds and fires through its AI
+    /// modules. Its team comes from the BECharacter on the same object.
+    /// </summary>
+    public class BEEnemyRotationTurret : IBehavior
+    {
+        public static readonly string TypeCode = "BEEnemyRotationTurret";
+        public override string GetInstanceTypeCode()
+        {
+            return TypeCode;
+        }
+
+        #region Members
+
+        private List<IAIModule> _AIModuleList = new List<IAIModule>();
+        private AIMSensor _AISensors;
+
+        private Vector2 _FiringVector = Vector2.Zero;
+        private Vector2 _FiringOrigin = Vector2.Zero;
+        private float _RotationRate = 0.1f;
+
+        private bool _Active = false;
+        private bool _IsShooting = false;
+
+        #endregion
+
+        public BEEnemyRotationTurret(CGameObject GameObject)
+            : base(GameObject)
+        {
+        }
+
+        #region Properties
+
+        [System.ComponentModel.Browsable(false)]
+        public List<IAIModule> AIModuleList { get { return _AIModuleList; } }
+
+        /// <summary>
+        /// The first AIMSensor in the module list; it is updated before the other modules.
+        /// </summary>
+        [System.ComponentModel.Browsable(false)]
+        public AIMSensor AISensors { get { return _AISensors; } }
+
+        /// <summary>
+        /// Set by the sensor each frame: true while the turret has a target.
+        /// </summary>
+        [System.ComponentModel.Browsable(false)]
+        public bool Active { get { return _Active; } set { _Active = value; } }
+
+        [System.ComponentModel.Browsable(false)]
+        public bool IsShooting { get { return _IsShooting; } set { _IsShooting = value; } }
+
+        [System.ComponentModel.Browsable(false)]
+        public Vector2 FiringVector { get { return _FiringVector; } set { _FiringVector = value; } }
+
+        [System.ComponentModel.Description("Where shots leave the turret, relative to its location when it points right; it turns with the turret.")]
+        public Vector2 FiringOrigin { get { return _FiringOrigin; } set { _FiringOrigin = value; } }
+
+        [System.ComponentModel.Description("The most the turret turns in one update, in radians.")]
+        public float RotationRate { get { return _RotationRate; } set { _RotationRate = value; } }
+
+        #endregion
+
+        #region Behavior Methods
+
+        public override void Start()
+        {
+            _FindSensorModule();
+            foreach (IAIModule Module in _AIModuleList)
+            {
+                Module.Start();
+            }
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            if (_AISensors != null)
+            {
+                _AISensors.Update(gameTime, this);
+            }
+            for (int i = 0; i < _AIModuleList.Count; i++)
+            {
+                if (_AIModuleList[i] != _AISensors)
+                {
+                    _AIModuleList[i].Update(gameTime, this);
+                }
+            }
+
+            // Aim along the shot while firing, otherwise at the target; with neither the turret
+            // holds its angle.
+            Vector2 Aim = Vector2.Zero;
+            if (_IsShooting) Aim = _FiringVector;
+            else if (_Active && _AISensors != null && _AISensors.CurrentTarget != null) Aim = _AISensors.CurrentTarget.CenterWorld - _GameObject.LocationWorld;
+
+            if (Aim != Vector2.Zero)
+            {
+                // The wanted angle is in world space, so a parent's rotation is taken off.
+                float ParentRotation = _GameObject.RotationWorld - _GameObject.RotationRadians;
+                float Difference = (float)Math.Atan2(Aim.Y, Aim.X) - ParentRotation - _GameObject.RotationRadians;
+
+                // Turn the short way round.
+                while (Difference > (float)Math.PI) Difference -= (float)(2 * Math.PI);
+                while (Difference < -(float)Math.PI) Difference += (float)(2 * Math.PI);
+
+                _GameObject.RotationRadians += MathHelper.Clamp(Difference, -_RotationRate, _RotationRate);
+            }
+        }
+
+        public override void Draw()
+        {
+            foreach (IAIModule Module in _AIModuleList)
+            {
+                Module.Draw(this);
+            }
+        }
+
+        public override void Deactivate()
+        {
+            StopAllSounds();
+        }
+
+        #endregion
+
+        #region Firing
+
+        public Vector2 GetFiringOrigin()
+        {
+            return _GameObject.LocationWorld + MathHelper.RotatePoint(_FiringOrigin, _GameObject.RotationWorld);
+        }
+
+        /// <summary>
+        /// Fires the named weapon at the object's centre for Duration milliseconds, whether or
+        /// not the turret has a target.
+        /// </summary>
+        public void FireWeaponAtGameObject(string WeaponID, CGameObject Target, float Duration)
+        {
+            _GetScriptShooter(WeaponID).FireOnScript(GetFiringOrigin(), Target.CenterWorld, Duration);
+        }
+
+        public void FireWeaponAtLocation(string WeaponID, Vector2 Location, float Duration)
+        {
+            _GetScriptShooter(WeaponID).FireOnScript(GetFiringOrigin(), Location, Duration);
+        }
+
+        /// <summary>
+        /// The shooter module carrying the weapon; a weapon the turret does not carry is given to
+        /// it in a new shooter module, which only ever fires on script.
+        /// </summary>
+        private AIMShooter _GetScriptShooter(string WeaponID)
+        {
+            foreach (IAIModule Module in _AIModuleList)
+            {
+                AIMShooter Shooter = Module as AIMShooter;
+                if (Shooter != null && Shooter.WeaponType == WeaponID) return Shooter;
+            }
+
+            AIMShooter NewShooter = IAIModule.New(AIMShooter.TypeCode, this) as AIMShooter;
+            NewShooter.WeaponType = WeaponID;
+            _AIModuleList.Add(NewShooter);
+            return NewShooter;
+        }
+
+        public void StopAllSounds()
+        {
+            foreach (IAIModule Module in _AIModuleList)
+            {
+                AIMShooter Shooter = Module as AIMShooter;
+                if (Shooter != null && Shooter.Weapon != null) Shooter.Weapon.StopAllSounds();
+            }
+        }
+
+        private void _FindSensorModule()
+        {
+            _AISensors = null;
+            foreach (IAIModule Module in _AIModuleList)
+            {
+                _AISensors = Module as AIMSensor;
+                if (_AISensors != null) return;
+            }
+        }
+
+        #endregion
+
+        #region Save/Load
+
+        /// <summary>
+        /// Same module layout as BEEnemyController: each module in a list of its own keyed by its
+        /// type code.
+        /// </summary>
+        public override void Save(CPropertyStream PropertyStream)
+        {
+            PropertyStream.Save_Float32x2("FiringOrigin", new float2(_FiringOrigin));
+            PropertyStream.Save_Float32("RotationRate", _RotationRate);
+
+            PropertyStream.Save_List("AIModuleList", _AIModuleList.Count);
+            for (int i = 0; i < _AIModuleList.Count; i++)
+            {
+                PropertyStream.Save_List(_AIModuleList[i].GetInstanceTypeCode(), 0);
+                _AIModuleList[i].Save(PropertyStream);
+                PropertyStream.Save_List_Done();
+            }
+            PropertyStream.Save_List_Done();
+
+            PropertyStream.Save_Done();
+        }
+
+        public override void Load(CPropertyStream PropertyStream)
+        {
+            while (PropertyStream.Load())
+            {
+                if (PropertyStream.Check("FiringOrigin", PropertyType.Float32x2)) _FiringOrigin = PropertyStream.Value_Float32x2.AsVector2();
+                else if (PropertyStream.Check("RotationRate", PropertyType.Float32)) _RotationRate = PropertyStream.Value_Float32;
+                else if (PropertyStream.Check("AIModuleList", PropertyType.List))
+                {
+                    PropertyStream.HandleListBegin();
+                    _AIModuleList.Clear();
+
+                    uint Count = PropertyStream.GetListCount();
+                    for (uint i = 0; i < Count; i++)
+                    {
+                        PropertyStream.Load();
+                        PropertyStream.HandleListBegin();
+
+                        IAIModule Module = IAIModule.New(PropertyStream.GetPropertyKey(), this);
+                        if (Module != null)
+                        {
+                            Module.Load(PropertyStream);
+                            _AIModuleList.Add(Module);
+                        }
+
+                        PropertyStream.HandleListEnd();
+                    }
+
+                    PropertyStream.HandleListEnd();
+                }
+            }
+
+            _FindSensorModule();
+        }
+
+        #endregion
+    }
+}
