@@ -248,8 +248,10 @@ namespace Wellalor.Interface
 
             CItem Item = _ItemArray[_SelectedItemIndex];
 
-            // Back leaves the options; left and right step the value; a click on the bar sets it.
-            if (Globals.ControlManager.GetInputPressed(CControlManager.EInput.MenuBack))
+            // Back or the menu button closes the pause screen; left and right step the value; a
+            // click on the bar sets it.
+            if (Globals.ControlManager.GetInputPressed(CControlManager.EInput.MenuBack) ||
+                Globals.ControlManager.GetInputPressed(CControlManager.EInput.ButtonMenu))
             {
                 _Parent.Showing = false;
 
@@ -298,7 +300,7 @@ namespace Wellalor.Interface
 
         public override void Draw(SpriteBatch SpriteBatch)
         {
-            // Fades along with the options menu that holds it.
+            // Fades along with the pause screen that holds it.
             float Opacity = _Opacity * _Parent.Opacity;
 
             if (Opacity == 0)

@@ -25,11 +25,6 @@ namespace Wellalor.Interface
 
         public bool Active { get { return _Active; } }
 
-        public UISkillOverlay()
-        {
-            _WheelTexture = InterfaceDrawer.CreateCircle(150);
-        }
-
         /// <summary>
         /// Shows the selector at full opacity; it stays until DeActivate, then fades out.
         /// </summary>
@@ -158,6 +153,12 @@ namespace Wellalor.Interface
             if (_Opacity <= 0)
             {
                 return;
+            }
+
+            // The ring is built once, on the first draw, and reused.
+            if (_WheelTexture == null)
+            {
+                _WheelTexture = InterfaceDrawer.CreateCircle(150);
             }
 
             SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);

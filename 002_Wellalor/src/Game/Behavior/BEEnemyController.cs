@@ -153,6 +153,8 @@ namespace Wellalor.Game.Behavior
         {
             _CharacterBehavior = _GameObject.FindBehavior(BECharacter.TypeCode) as BECharacter;
             _CharacterBehavior.EnemyController = this;
+            // A spawned prefab may be started twice; the handler is hooked only once.
+            _CharacterBehavior.OnAnimationEnded -= _OnAnimationEnded;
             _CharacterBehavior.OnAnimationEnded += _OnAnimationEnded;
 
             if (_CharacterBehavior.CharacterEntry != null)
@@ -315,11 +317,6 @@ namespace Wellalor.Game.Behavior
             }
         }
 
-        public override void Deactivate()
-        {
-            StopAllSounds();
-        }
-
         #endregion
 
         #region Animation
@@ -423,19 +420,18 @@ namespace Wellalor.Game.Behavior
             if (_GameObject.FlashTimer > _GameObject.FlashMax) _GameObject.FlashTimer = _GameObject.FlashMax;
             if (_GameObject.FlashTimer < _GameObject.FlashMin) _GameObject.FlashTimer = _GameObject.FlashMin;
 
-            _CharacterBehavior.PlayDamagedSEffect();
+            if (_CharacterBehavior.DamagedSEffect != null) _CharacterBehavior.PlayDamagedSEffect();
 
-            if (Damage.StunTime > 0f) StunEnemy(Damage.StunTime);
+            // A stunning hit stops the enemy where it stands, as it does the player.
+            if (Damage.StunTime > 0f)
+            {
+                StunEnemy(Damage.StunTime);
+                _GameObject.Velocity.X = 0f;
+            }
 
             if (Damage.Character != null && _SensorModule != null && Damage.Character.Team != _CharacterBehavior.Team)
             {
                 _SensorModule.WasDamaged(Damage.Character.GameObject);
-            }
-
-            // The projectile that hit ends here, as it does on the player.
-            if (Damage.ProjectileBehavior != null)
-            {
-                Damage.ProjectileBehavior.Deactivate(true);
             }
 
             if (_CurrentHealth <= 0f) _Die();
@@ -508,6 +504,8 @@ namespace Wellalor.Game.Behavior
             _DeathFadeTimer += Elapsed;
             if (_DeathFadeTimer >= _PostDeathFadeOut)
             {
+                // A parasite core that took hold during the death goes with the enemy.
+                if (_CharacterBehavior.CurrentConfused) _CharacterBehavior.ConfusedCounter = 0f;
                 _GameObject.Poisoned = false;
                 _GameObject.Active = false;
             }
@@ -569,7 +567,8 @@ namespace Wellalor.Game.Behavior
             if (_CharacterBehavior == null) return;
 
             _CharacterBehavior.StopAllSounds();
-            if (_CharacterBehavior.IdleSEffect != null) _CharacterBehavior.IdleSEffect.Stop();
+            // BECharacter.Deactivate may already have disposed the idle loop.
+            if (_CharacterBehavior.IdleSEffect != null && !_CharacterBehavior.IdleSEffect.IsDisposed) _CharacterBehavior.IdleSEffect.Stop();
 
             foreach (IAIModule Module in _AIModuleList)
             {
@@ -597,8 +596,9 @@ namespace Wellalor.Game.Behavior
         #region Save/Load
 
         /// <summary>
-        /// Each module is kept in a list of its own, keyed by its type code, so a module that
-        /// reads too far cannot take the next one's data with it.
+        /// Each module is kept in a list of its own that starts with its type code, as
+        /// CGameObject keeps its behaviours, so a module that reads too far cannot take the next
+        /// one's data with it.
         /// </summary>
         public override void Save(CPropertyStream PropertyStream)
         {
@@ -608,7 +608,8 @@ namespace Wellalor.Game.Behavior
             PropertyStream.Save_List("AIModuleList", _AIModuleList.Count);
             for (int i = 0; i < _AIModuleList.Count; i++)
             {
-                PropertyStream.Save_List(_AIModuleList[i].GetInstanceTypeCode(), 0);
+                PropertyStream.Save_List("AIModule", 0);
+                PropertyStream.Save_String("TypeCode", _AIModuleList[i].GetInstanceTypeCode());
                 _AIModuleList[i].Save(PropertyStream);
                 PropertyStream.Save_List_Done();
             }
@@ -635,11 +636,14 @@ namespace Wellalor.Game.Behavior
                         PropertyStream.HandleListBegin();
 
                         // An unknown type code is skipped whole.
-                        IAIModule Module = IAIModule.New(PropertyStream.GetPropertyKey(), this);
-                        if (Module != null)
+                        if (PropertyStream.Load() && PropertyStream.Check("TypeCode", PropertyType.String))
                         {
-                            Module.Load(PropertyStream);
-                            _AIModuleList.Add(Module);
+                            IAIModule Module = IAIModule.New(PropertyStream.Value_String, this);
+                            if (Module != null)
+                            {
+                                Module.Load(PropertyStream);
+                                _AIModuleList.Add(Module);
+                            }
                         }
 
                         PropertyStream.HandleListEnd();

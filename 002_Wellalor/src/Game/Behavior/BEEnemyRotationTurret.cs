@@ -123,11 +123,6 @@ namespace Wellalor.Game.Behavior
             }
         }
 
-        public override void Deactivate()
-        {
-            StopAllSounds();
-        }
-
         #endregion
 
         #region Firing
@@ -193,8 +188,8 @@ namespace Wellalor.Game.Behavior
         #region Save/Load
 
         /// <summary>
-        /// Same module layout as BEEnemyController: each module in a list of its own keyed by its
-        /// type code.
+        /// Same module layout as BEEnemyController: each module in a list of its own that starts
+        /// with its type code.
         /// </summary>
         public override void Save(CPropertyStream PropertyStream)
         {
@@ -204,7 +199,8 @@ namespace Wellalor.Game.Behavior
             PropertyStream.Save_List("AIModuleList", _AIModuleList.Count);
             for (int i = 0; i < _AIModuleList.Count; i++)
             {
-                PropertyStream.Save_List(_AIModuleList[i].GetInstanceTypeCode(), 0);
+                PropertyStream.Save_List("AIModule", 0);
+                PropertyStream.Save_String("TypeCode", _AIModuleList[i].GetInstanceTypeCode());
                 _AIModuleList[i].Save(PropertyStream);
                 PropertyStream.Save_List_Done();
             }
@@ -230,11 +226,15 @@ namespace Wellalor.Game.Behavior
                         PropertyStream.Load();
                         PropertyStream.HandleListBegin();
 
-                        IAIModule Module = IAIModule.New(PropertyStream.GetPropertyKey(), this);
-                        if (Module != null)
+                        // An unknown type code is skipped whole.
+                        if (PropertyStream.Load() && PropertyStream.Check("TypeCode", PropertyType.String))
                         {
-                            Module.Load(PropertyStream);
-                            _AIModuleList.Add(Module);
+                            IAIModule Module = IAIModule.New(PropertyStream.Value_String, this);
+                            if (Module != null)
+                            {
+                                Module.Load(PropertyStream);
+                                _AIModuleList.Add(Module);
+                            }
                         }
 
                         PropertyStream.HandleListEnd();

@@ -184,7 +184,7 @@ namespace Wellalor.Game.Behavior
                 if (_ConfuseTime > 0f)
                 {
                     Character.ConfusedCounter = _ConfuseTime;
-                    if (_IsParasiteCore)
+                    if (_IsParasiteCore && Character.CurrentConfused)
                     {
                         _TakeHold(Character);
                     }

@@ -163,7 +163,7 @@ namespace Wellalor.Game.Behavior
 
             // Check against tile physics
             float hitFrac = 0.0f;
-            _GameObject.Scene.TestForClip(start, rayVector, out hitFrac);
+            _GameObject.Scene.TestForClip(start, rayVector, ref hitFrac);
             _LaserLocation = start + rayVector * hitFrac;
 
             // Measure how much we are pointed against any targets
@@ -182,7 +182,7 @@ namespace Wellalor.Game.Behavior
                 BEEnemyController enemyController = gameObjects[i].FindBehavior(BEEnemyController.TypeCode) as BEEnemyController;
                 if (enemyController != null)
                 {
-                    if (MathHelper.IntersectConeVsRectangle(start, rayVector, _SoftAimAngle, enemyController.GameObject.CollisionBoxWorld, out intersectPoint, out distance, out intersectPercent))
+                    if (MathHelper.IntersectConeVsRectangle(start, rayVector, _SoftAimAngle, enemyController.GameObject.CollisionBoxWorld, ref intersectPoint, ref distance, ref intersectPercent))
                     {
                         // Weighs each hit by how closely it lines up with the aim, with the dot
                         // product clamped to 0..1. Because softAmount starts at 0, only a positive
