@@ -305,10 +305,10 @@ namespace Wellalor.Graphics
                 }
 
                 // Only the diffuse composite has depth
-                _RT1 = new RenderTarget2D(_GraphicsDevice, Width, Height, false, SurfaceFormat.Color, DepthFormat.Depth24, 1, RenderTargetUsage.PreserveContents);
-                _RT2 = new RenderTarget2D(_GraphicsDevice, Width, Height, false, SurfaceFormat.Color, DepthFormat.None, 1, RenderTargetUsage.PreserveContents);
-                _RTLight = new RenderTarget2D(_GraphicsDevice, Width, Height, false, SurfaceFormat.Color, DepthFormat.None, 1, RenderTargetUsage.PreserveContents);
-                _TransitionSource = new RenderTarget2D(_GraphicsDevice, Width, Height, false, SurfaceFormat.Color, DepthFormat.None, 1, RenderTargetUsage.PreserveContents);                
+                _RT1 = new RenderTarget2D(_GraphicsDevice, Width, Height, false, SurfaceFormat.Color, DepthFormat.Depth24, 0, RenderTargetUsage.PreserveContents);
+                _RT2 = new RenderTarget2D(_GraphicsDevice, Width, Height, false, SurfaceFormat.Color, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
+                _RTLight = new RenderTarget2D(_GraphicsDevice, Width, Height, false, SurfaceFormat.Color, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
+                _TransitionSource = new RenderTarget2D(_GraphicsDevice, Width, Height, false, SurfaceFormat.Color, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);                
             }
 
             // Update our quad, used for post processing.
