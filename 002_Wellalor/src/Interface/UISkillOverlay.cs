@@ -12,42 +12,11 @@ namespace Wellalor.Interface
     /// skill database sit up, right, down and left; the one picked becomes the only enabled
     /// ability and the active skill.
     /// </summary>
-    public class UISkillOverlay
+    public class UISkillOverlay : UIWheelOverlay
     {
         private static readonly string[] _Directions = { "Up", "Right", "Down", "Left" };
 
-        private Vector2 _Position = new Vector2(0, 0);
-        private float _Opacity = 0.0f;
-        private float _Timer = 0.0f;
-        private float _FadeTime = 1.0f;
-        private bool _Active = false;
         private Texture2D _WheelTexture;
-
-        public bool Active { get { return _Active; } }
-
-        /// <summary>
-        /// Shows the selector at full opacity; it stays until DeActivate, then fades out.
-        /// </summary>
-        public void Activate()
-        {
-            _Active = true;
-            _Timer = _FadeTime;
-        }
-
-        public void DeActivate()
-        {
-            _Active = false;
-        }
-
-        /// <summary>
-        /// Hides the selector at once, without the fade.
-        /// </summary>
-        public void DeActivateNow()
-        {
-            _Active = false;
-            _Timer = 0.0f;
-            _Opacity = 0.0f;
-        }
 
         /// <summary>
         /// Picks the skill in the given direction if it is unlocked. Picking the active skill again
@@ -124,24 +93,6 @@ namespace Wellalor.Interface
                 Index++;
             }
             return null;
-        }
-
-        /// <summary>
-        /// Update function
-        /// </summary>
-        public void Update()
-        {
-            // While active the timer stays full; once released it runs down, and the timer doubles
-            // as opacity.
-            if (!_Active)
-            {
-                _Timer -= (float)Globals.TimeManager.ElapsedGameTime.TotalSeconds;
-                if (_Timer < 0.0f)
-                {
-                    _Timer = 0.0f;
-                }
-            }
-            _Opacity = MathHelper.Clamp(_Timer / _FadeTime, 0, 1);
         }
 
         /// <summary>

@@ -11,44 +11,12 @@ namespace Wellalor.Interface
     /// Radial weapon selector shown while the weapon switch button is held. Its six slots hold the
     /// first six unlocked weapons in unlock order, clockwise from the top.
     /// </summary>
-    public class UIWeaponOverlay
+    public class UIWeaponOverlay : UIWheelOverlay
     {
         /// <summary>
         /// Slot order: slot 0 is at the top (N) and the rest follow clockwise, a sixth of a turn apart.
         /// </summary>
         private static readonly string[] _Directions = { "N", "NE", "SE", "S", "SW", "NW" };
-
-        private Vector2 _Position = new Vector2(0, 0);
-        private float _Opacity = 0.0f;
-        private float _Timer = 0.0f;
-        private float _FadeTime = 1.0f;
-        private bool _Active = false;
-
-        public bool Active { get { return _Active; } }
-
-        /// <summary>
-        /// Shows the wheel at full opacity; it stays until DeActivate, then fades out.
-        /// </summary>
-        public void Activate()
-        {
-            _Active = true;
-            _Timer = _FadeTime;
-        }
-
-        public void DeActivate()
-        {
-            _Active = false;
-        }
-
-        /// <summary>
-        /// Hides the wheel at once, without the fade.
-        /// </summary>
-        public void DeActivateNow()
-        {
-            _Active = false;
-            _Timer = 0.0f;
-            _Opacity = 0.0f;
-        }
 
         public void EquipDirection(string Direction)
         {
@@ -100,24 +68,6 @@ namespace Wellalor.Interface
                 }
             }
             return -1;
-        }
-
-        /// <summary>
-        /// Update function
-        /// </summary>
-        public void Update()
-        {
-            // While active the timer stays full; once released it runs down, and like
-            // UIHotKeyOverlay the timer doubles as opacity.
-            if (!_Active)
-            {
-                _Timer -= (float)Globals.TimeManager.ElapsedGameTime.TotalSeconds;
-                if (_Timer < 0.0f)
-                {
-                    _Timer = 0.0f;
-                }
-            }
-            _Opacity = MathHelper.Clamp(_Timer / _FadeTime, 0, 1);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -15,7 +14,7 @@ namespace Wellalor.Game.Behavior
     /// movement for the frame, and the controller applies it, picks idle animations, takes damage
     /// and plays out the enemy's death.
     /// </summary>
-    public class BEEnemyController : IBehavior
+    public class BEEnemyController : IAICharacterController
     {
         public static readonly string TypeCode = "BEEnemyController";
         public override string GetInstanceTypeCode()
@@ -25,16 +24,10 @@ namespace Wellalor.Game.Behavior
 
         #region Members
 
-        private BECharacter _CharacterBehavior;
-        private List<IAIModule> _AIModuleList = new List<IAIModule>();
-        private AIMSensor _SensorModule;
         private BESpriteEventController _AssaultAnimation;
-        private Rectangle[] _CollisionBoxes = new Rectangle[2];
 
-        private Vector2 _MovementVector = Vector2.Zero;
         private Vector2 _FiringVector = Vector2.Zero;
         private Vector2 _FiringOrigin = Vector2.Zero;
-        private float _MoveSpeed = 5.0f;
         private float _MeleeDamage = 1.0f;
         private float _Armor = 0.0f;
         private float _StartingHealth = 20.0f;
@@ -46,12 +39,8 @@ namespace Wellalor.Game.Behavior
         private float _PoisonDamage = 0.0f;
         private float _PoisonTimer = 0.0f;
 
-        private bool _Active = false;
-        private bool _LeftFacing = true;
-        private bool _MoveOverride = false;
         private bool _Jumping = false;
         private bool _IsShooting = false;
-        private bool _IsAssaulting = false;
         private bool _Panicked = false;
         private bool _TakingCover = false;
         private bool _IsStunned = false;
@@ -68,51 +57,10 @@ namespace Wellalor.Game.Behavior
         #region Properties
 
         [System.ComponentModel.Browsable(false)]
-        public BECharacter CharacterBehavior { get { return _CharacterBehavior; } }
-
-        [System.ComponentModel.Browsable(false)]
-        public List<IAIModule> AIModuleList { get { return _AIModuleList; } }
-
-        /// <summary>
-        /// The first AIMSensor in the module list; it is updated before the other modules.
-        /// </summary>
-        [System.ComponentModel.Browsable(false)]
-        public AIMSensor SensorModule { get { return _SensorModule; } }
-
-        /// <summary>
-        /// [0] is the collision box the enemy started with, [1] the working box that melee
-        /// modules widen and restore.
-        /// </summary>
-        [System.ComponentModel.Browsable(false)]
-        public Rectangle[] CollisionBoxes { get { return _CollisionBoxes; } }
-
-        /// <summary>
-        /// Set by the sensor each frame: true while the enemy has a target.
-        /// </summary>
-        [System.ComponentModel.Browsable(false)]
-        public bool Active { get { return _Active; } set { _Active = value; } }
-
-        /// <summary>
-        /// Cleared at the start of every update; the modules add to it and the controller turns
-        /// it into velocity once they have all run.
-        /// </summary>
-        [System.ComponentModel.Browsable(false)]
-        public Vector2 MovementVector { get { return _MovementVector; } set { _MovementVector = value; } }
-
-        [System.ComponentModel.Browsable(false)]
-        public bool MoveOverride { get { return _MoveOverride; } set { _MoveOverride = value; } }
-
-        [System.ComponentModel.Browsable(false)]
-        public float MoveSpeed { get { return _MoveSpeed; } set { _MoveSpeed = value; } }
-
-        [System.ComponentModel.Browsable(false)]
         public float MeleeDamage { get { return _MeleeDamage; } set { _MeleeDamage = value; } }
 
         [System.ComponentModel.Browsable(false)]
         public bool Jumping { get { return _Jumping; } set { _Jumping = value; } }
-
-        [System.ComponentModel.Description("The direction the enemy faces when it starts.")]
-        public bool LeftFacing { get { return _LeftFacing; } set { _LeftFacing = value; } }
 
         [System.ComponentModel.Browsable(false)]
         public float StartingHealth { get { return _StartingHealth; } set { _StartingHealth = value; } }
@@ -131,9 +79,6 @@ namespace Wellalor.Game.Behavior
 
         [System.ComponentModel.Browsable(false)]
         public bool TakingCover { get { return _TakingCover; } set { _TakingCover = value; } }
-
-        [System.ComponentModel.Browsable(false)]
-        public bool IsAssaulting { get { return _IsAssaulting; } set { _IsAssaulting = value; } }
 
         [System.ComponentModel.Browsable(false)]
         public bool IsShooting { get { return _IsShooting; } set { _IsShooting = value; } }
@@ -174,11 +119,7 @@ namespace Wellalor.Game.Behavior
             _AssaultAnimation = null;
             _SearchForAssaultAnimation(_GameObject);
 
-            _FindSensorModule();
-            foreach (IAIModule Module in _AIModuleList)
-            {
-                Module.Start();
-            }
+            _StartAIModules();
 
             if (_LeftFacing) _CharacterBehavior.PlayAnimation("IdleL", 0);
             else _CharacterBehavior.PlayAnimation("IdleR", 0);
@@ -210,10 +151,7 @@ namespace Wellalor.Game.Behavior
                 return;
             }
 
-            _MovementVector = Vector2.Zero;
-            _MoveOverride = false;
-            _CharacterBehavior.TryToDrop = false;
-            _CharacterBehavior.TryToMountStairs = false;
+            _ClearMovement();
 
             if (_CharacterBehavior.ExistSFX != null && _CharacterBehavior.ExistSFX.SoundEffectInstance.State != SoundState.Playing)
             {
@@ -254,26 +192,9 @@ namespace Wellalor.Game.Behavior
                 }
             }
 
-            // Movement: X always comes from the modules. Y only when a module asked for it (a
-            // jump, a charge, a climb) or when gravity does not act on this enemy.
-            _GameObject.Velocity.X = _MovementVector.X;
-            if (_MovementVector.Y != 0.0f || !_CharacterBehavior.GravityEnabled)
-            {
-                _GameObject.Velocity.Y = _MovementVector.Y;
-            }
-
-            if (_MovementVector.X < 0.0f) _LeftFacing = true;
-            else if (_MovementVector.X > 0.0f) _LeftFacing = false;
-
-            // Idle only replaces idle, run or no animation, so attacks and jumps play out.
-            string CurrentAnimation = GetCurrentAnimationID();
-            if (_MovementVector.X == 0.0f &&
-                (CurrentAnimation == "IdleL" || CurrentAnimation == "IdleR" ||
-                CurrentAnimation == "RunL" || CurrentAnimation == "RunR" ||
-                CurrentAnimation == null))
-            {
-                PlayAnimation(_LeftFacing ? "IdleL" : "IdleR", 0);
-            }
+            // Y follows the modules when one asked for it (a jump, a charge, a climb) and
+            // always when gravity does not act on this enemy.
+            _ApplyMovement(!_CharacterBehavior.GravityEnabled);
 
             if (_MovementVector.X != 0.0f && _CharacterBehavior.OnGround)
             {
@@ -321,11 +242,6 @@ namespace Wellalor.Game.Behavior
 
         #region Animation
 
-        public void PlayAnimation(string AnimationID, int LoopCount)
-        {
-            _CharacterBehavior.PlayAnimation(AnimationID, LoopCount);
-        }
-
         public void PlayAnimationRange(string AnimationID, int FrameIn, int FrameOut, int LoopCount)
         {
             _CharacterBehavior.PlayAnimationRange(AnimationID, FrameIn, FrameOut, LoopCount);
@@ -337,11 +253,6 @@ namespace Wellalor.Game.Behavior
         public void PlayAssaultAnimation()
         {
             if (_AssaultAnimation != null) _AssaultAnimation.CallForAnimation();
-        }
-
-        public string GetCurrentAnimationID()
-        {
-            return _CharacterBehavior.GetCurrentlyPlayingAnimationID();
         }
 
         /// <summary>
@@ -377,18 +288,6 @@ namespace Wellalor.Game.Behavior
                     _SearchForAssaultAnimation(Child);
                 }
             }
-        }
-
-        #endregion
-
-        #region Movement
-
-        /// <summary>
-        /// Lets the character step up onto stairs this frame.
-        /// </summary>
-        public void SetUpwardsMove()
-        {
-            _CharacterBehavior.TryToMountStairs = true;
         }
 
         #endregion
@@ -544,24 +443,6 @@ namespace Wellalor.Game.Behavior
             _GetScriptShooter(WeaponID).FireOnScript(GetFiringOrigin(), Location, Duration);
         }
 
-        /// <summary>
-        /// The shooter module carrying the weapon; a weapon the enemy does not carry is given to
-        /// it in a new shooter module, which only ever fires on script.
-        /// </summary>
-        private AIMShooter _GetScriptShooter(string WeaponID)
-        {
-            foreach (IAIModule Module in _AIModuleList)
-            {
-                AIMShooter Shooter = Module as AIMShooter;
-                if (Shooter != null && Shooter.WeaponType == WeaponID) return Shooter;
-            }
-
-            AIMShooter NewShooter = IAIModule.New(AIMShooter.TypeCode, this) as AIMShooter;
-            NewShooter.WeaponType = WeaponID;
-            _AIModuleList.Add(NewShooter);
-            return NewShooter;
-        }
-
         public void StopAllSounds()
         {
             if (_CharacterBehavior == null) return;
@@ -570,50 +451,19 @@ namespace Wellalor.Game.Behavior
             // BECharacter.Deactivate may already have disposed the idle loop.
             if (_CharacterBehavior.IdleSEffect != null && !_CharacterBehavior.IdleSEffect.IsDisposed) _CharacterBehavior.IdleSEffect.Stop();
 
-            foreach (IAIModule Module in _AIModuleList)
-            {
-                AIMShooter Shooter = Module as AIMShooter;
-                if (Shooter != null && Shooter.Weapon != null) Shooter.Weapon.StopAllSounds();
-            }
-        }
-
-        #endregion
-
-        #region Modules
-
-        private void _FindSensorModule()
-        {
-            _SensorModule = null;
-            foreach (IAIModule Module in _AIModuleList)
-            {
-                _SensorModule = Module as AIMSensor;
-                if (_SensorModule != null) return;
-            }
+            _StopWeaponSounds();
         }
 
         #endregion
 
         #region Save/Load
 
-        /// <summary>
-        /// Each module is kept in a list of its own that starts with its type code, as
-        /// CGameObject keeps its behaviours, so a module that reads too far cannot take the next
-        /// one's data with it.
-        /// </summary>
         public override void Save(CPropertyStream PropertyStream)
         {
             PropertyStream.Save_SInt32("LeftFacing", _LeftFacing ? 1 : 0);
             PropertyStream.Save_SInt32("HideHealthBar", _HideHealthBar ? 1 : 0);
 
-            PropertyStream.Save_List("AIModuleList", _AIModuleList.Count);
-            for (int i = 0; i < _AIModuleList.Count; i++)
-            {
-                PropertyStream.Save_List("AIModule", 0);
-                PropertyStream.Save_String("TypeCode", _AIModuleList[i].GetInstanceTypeCode());
-                _AIModuleList[i].Save(PropertyStream);
-                PropertyStream.Save_List_Done();
-            }
-            PropertyStream.Save_List_Done();
+            _SaveAIModuleList(PropertyStream);
 
             PropertyStream.Save_Done();
         }
@@ -624,33 +474,7 @@ namespace Wellalor.Game.Behavior
             {
                 if (PropertyStream.Check("LeftFacing", PropertyType.SInt32)) _LeftFacing = (PropertyStream.Value_SInt32 != 0);
                 else if (PropertyStream.Check("HideHealthBar", PropertyType.SInt32)) _HideHealthBar = (PropertyStream.Value_SInt32 != 0);
-                else if (PropertyStream.Check("AIModuleList", PropertyType.List))
-                {
-                    PropertyStream.HandleListBegin();
-                    _AIModuleList.Clear();
-
-                    uint Count = PropertyStream.GetListCount();
-                    for (uint i = 0; i < Count; i++)
-                    {
-                        PropertyStream.Load();
-                        PropertyStream.HandleListBegin();
-
-                        // An unknown type code is skipped whole.
-                        if (PropertyStream.Load() && PropertyStream.Check("TypeCode", PropertyType.String))
-                        {
-                            IAIModule Module = IAIModule.New(PropertyStream.Value_String, this);
-                            if (Module != null)
-                            {
-                                Module.Load(PropertyStream);
-                                _AIModuleList.Add(Module);
-                            }
-                        }
-
-                        PropertyStream.HandleListEnd();
-                    }
-
-                    PropertyStream.HandleListEnd();
-                }
+                else if (PropertyStream.Check("AIModuleList", PropertyType.List)) _LoadAIModuleList(PropertyStream);
             }
 
             _FindSensorModule();

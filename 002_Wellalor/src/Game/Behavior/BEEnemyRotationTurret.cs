@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
 
@@ -12,7 +11,7 @@ namespace Wellalor.Game.Behavior
     /// A turret fixed in place that turns towards what its sensor finds and fires through its AI
     /// modules. Its team comes from the BECharacter on the same object.
     /// </summary>
-    public class BEEnemyRotationTurret : IBehavior
+    public class BEEnemyRotationTurret : IAIController
     {
         public static readonly string TypeCode = "BEEnemyRotationTurret";
         public override string GetInstanceTypeCode()
@@ -22,14 +21,10 @@ namespace Wellalor.Game.Behavior
 
         #region Members
 
-        private List<IAIModule> _AIModuleList = new List<IAIModule>();
-        private AIMSensor _AISensors;
-
         private Vector2 _FiringVector = Vector2.Zero;
         private Vector2 _FiringOrigin = Vector2.Zero;
         private float _RotationRate = 0.1f;
 
-        private bool _Active = false;
         private bool _IsShooting = false;
 
         #endregion
@@ -41,20 +36,11 @@ namespace Wellalor.Game.Behavior
 
         #region Properties
 
-        [System.ComponentModel.Browsable(false)]
-        public List<IAIModule> AIModuleList { get { return _AIModuleList; } }
-
         /// <summary>
         /// The first AIMSensor in the module list; it is updated before the other modules.
         /// </summary>
         [System.ComponentModel.Browsable(false)]
-        public AIMSensor AISensors { get { return _AISensors; } }
-
-        /// <summary>
-        /// Set by the sensor each frame: true while the turret has a target.
-        /// </summary>
-        [System.ComponentModel.Browsable(false)]
-        public bool Active { get { return _Active; } set { _Active = value; } }
+        public AIMSensor AISensors { get { return _SensorModule; } }
 
         [System.ComponentModel.Browsable(false)]
         public bool IsShooting { get { return _IsShooting; } set { _IsShooting = value; } }
@@ -74,22 +60,18 @@ namespace Wellalor.Game.Behavior
 
         public override void Start()
         {
-            _FindSensorModule();
-            foreach (IAIModule Module in _AIModuleList)
-            {
-                Module.Start();
-            }
+            _StartAIModules();
         }
 
         public override void Update(GameTime gameTime)
         {
-            if (_AISensors != null)
+            if (_SensorModule != null)
             {
-                _AISensors.Update(gameTime, this);
+                _SensorModule.Update(gameTime, this);
             }
             for (int i = 0; i < _AIModuleList.Count; i++)
             {
-                if (_AIModuleList[i] != _AISensors)
+                if (_AIModuleList[i] != _SensorModule)
                 {
                     _AIModuleList[i].Update(gameTime, this);
                 }
@@ -99,7 +81,7 @@ namespace Wellalor.Game.Behavior
             // holds its angle.
             Vector2 Aim = Vector2.Zero;
             if (_IsShooting) Aim = _FiringVector;
-            else if (_Active && _AISensors != null && _AISensors.CurrentTarget != null) Aim = _AISensors.CurrentTarget.CenterWorld - _GameObject.LocationWorld;
+            else if (_Active && _SensorModule != null && _SensorModule.CurrentTarget != null) Aim = _SensorModule.CurrentTarget.CenterWorld - _GameObject.LocationWorld;
 
             if (Aim != Vector2.Zero)
             {
@@ -146,65 +128,21 @@ namespace Wellalor.Game.Behavior
             _GetScriptShooter(WeaponID).FireOnScript(GetFiringOrigin(), Location, Duration);
         }
 
-        /// <summary>
-        /// The shooter module carrying the weapon; a weapon the turret does not carry is given to
-        /// it in a new shooter module, which only ever fires on script.
-        /// </summary>
-        private AIMShooter _GetScriptShooter(string WeaponID)
-        {
-            foreach (IAIModule Module in _AIModuleList)
-            {
-                AIMShooter Shooter = Module as AIMShooter;
-                if (Shooter != null && Shooter.WeaponType == WeaponID) return Shooter;
-            }
-
-            AIMShooter NewShooter = IAIModule.New(AIMShooter.TypeCode, this) as AIMShooter;
-            NewShooter.WeaponType = WeaponID;
-            _AIModuleList.Add(NewShooter);
-            return NewShooter;
-        }
-
         public void StopAllSounds()
         {
-            foreach (IAIModule Module in _AIModuleList)
-            {
-                AIMShooter Shooter = Module as AIMShooter;
-                if (Shooter != null && Shooter.Weapon != null) Shooter.Weapon.StopAllSounds();
-            }
-        }
-
-        private void _FindSensorModule()
-        {
-            _AISensors = null;
-            foreach (IAIModule Module in _AIModuleList)
-            {
-                _AISensors = Module as AIMSensor;
-                if (_AISensors != null) return;
-            }
+            _StopWeaponSounds();
         }
 
         #endregion
 
         #region Save/Load
 
-        /// <summary>
-        /// Same module layout as BEEnemyController: each module in a list of its own that starts
-        /// with its type code.
-        /// </summary>
         public override void Save(CPropertyStream PropertyStream)
         {
             PropertyStream.Save_Float32x2("FiringOrigin", new float2(_FiringOrigin));
             PropertyStream.Save_Float32("RotationRate", _RotationRate);
 
-            PropertyStream.Save_List("AIModuleList", _AIModuleList.Count);
-            for (int i = 0; i < _AIModuleList.Count; i++)
-            {
-                PropertyStream.Save_List("AIModule", 0);
-                PropertyStream.Save_String("TypeCode", _AIModuleList[i].GetInstanceTypeCode());
-                _AIModuleList[i].Save(PropertyStream);
-                PropertyStream.Save_List_Done();
-            }
-            PropertyStream.Save_List_Done();
+            _SaveAIModuleList(PropertyStream);
 
             PropertyStream.Save_Done();
         }
@@ -215,33 +153,7 @@ namespace Wellalor.Game.Behavior
             {
                 if (PropertyStream.Check("FiringOrigin", PropertyType.Float32x2)) _FiringOrigin = PropertyStream.Value_Float32x2.AsVector2();
                 else if (PropertyStream.Check("RotationRate", PropertyType.Float32)) _RotationRate = PropertyStream.Value_Float32;
-                else if (PropertyStream.Check("AIModuleList", PropertyType.List))
-                {
-                    PropertyStream.HandleListBegin();
-                    _AIModuleList.Clear();
-
-                    uint Count = PropertyStream.GetListCount();
-                    for (uint i = 0; i < Count; i++)
-                    {
-                        PropertyStream.Load();
-                        PropertyStream.HandleListBegin();
-
-                        // An unknown type code is skipped whole.
-                        if (PropertyStream.Load() && PropertyStream.Check("TypeCode", PropertyType.String))
-                        {
-                            IAIModule Module = IAIModule.New(PropertyStream.Value_String, this);
-                            if (Module != null)
-                            {
-                                Module.Load(PropertyStream);
-                                _AIModuleList.Add(Module);
-                            }
-                        }
-
-                        PropertyStream.HandleListEnd();
-                    }
-
-                    PropertyStream.HandleListEnd();
-                }
+                else if (PropertyStream.Check("AIModuleList", PropertyType.List)) _LoadAIModuleList(PropertyStream);
             }
 
             _FindSensorModule();

@@ -1,10 +1,6 @@
 using System;
 
-using Microsoft.Xna.Framework;
-
 using Wellalor.Game.Database;
-using Wellalor.Graphics;
-using Wellalor.Manager;
 
 namespace Wellalor.Game.Behavior
 {
@@ -13,46 +9,27 @@ namespace Wellalor.Game.Behavior
     /// action button fills the ammo of every unlocked weapon and the grenades up to their stack
     /// limits.
     /// </summary>
-    public class BEResupplyNode : IBehavior
+    public class BEResupplyNode : IStation
     {
         public static readonly string TypeCode = "BEResupplyNode";
         public override string GetInstanceTypeCode() { return TypeCode; }
 
-        float _Opacity = 0.0f;
-
         public BEResupplyNode(CGameObject GameObject)
-            : base(GameObject)
+            : base(GameObject, "Resupply")
         {
         }
 
-        public override void Update(GameTime gameTime)
+        protected override void _Activate()
         {
-            Rectangle A = Globals.PlayerGameObject.CollisionBoxWorld;
-            Rectangle B = GameObject.CollisionBoxWorld;
-
-            if (A.Right > B.Left && A.Left < B.Right && A.Bottom > B.Top && A.Top < B.Bottom)
+            foreach (CPlayerState.CWeaponUnlock WeaponUnlock in Globals.PlayerState.WeaponUnlockList)
             {
-                _Opacity = MathHelper.Saturate(_Opacity + ((float)gameTime.ElapsedGameTime.TotalSeconds * 10.0f));
-
-                if (Globals.ThePlayerActivatedSomethingThisFrame == false && Globals.ControlManager.GetInputPressed(CControlManager.EInput.ButtonAction) == true)
+                CWeaponEntry WeaponEntry = Globals.WeaponDatabase.FindWeaponEntry(WeaponUnlock.WeaponID);
+                if (WeaponEntry != null && WeaponEntry.AmmoItemEntryID != "")
                 {
-                    Globals.ThePlayerActivatedSomethingThisFrame = true;
-
-                    foreach (CPlayerState.CWeaponUnlock WeaponUnlock in Globals.PlayerState.WeaponUnlockList)
-                    {
-                        CWeaponEntry WeaponEntry = Globals.WeaponDatabase.FindWeaponEntry(WeaponUnlock.WeaponID);
-                        if (WeaponEntry != null && WeaponEntry.AmmoItemEntryID != "")
-                        {
-                            _FillItem(WeaponEntry.AmmoItemEntryID);
-                        }
-                    }
-                    _FillItem("Grenade");
+                    _FillItem(WeaponEntry.AmmoItemEntryID);
                 }
             }
-            else
-            {
-                _Opacity = MathHelper.Saturate(_Opacity - ((float)gameTime.ElapsedGameTime.TotalSeconds * 10.0f));
-            }
+            _FillItem("Grenade");
         }
 
         /// <summary>
@@ -69,22 +46,6 @@ namespace Wellalor.Game.Behavior
             {
                 Globals.PlayerState.AddItem(ItemEntryID, Missing, false);
             }
-        }
-
-        public override void Draw()
-        {
-            if (_Opacity <= 0.0f) { return; }
-
-            Vector2 P = _GameObject.CenterWorld;
-            // The prompt slides up 10 px while it fades in.
-            P.Y += (10.0f * (1.0f - _Opacity));
-
-            Color C = Color.White * _Opacity;
-
-            Vector2 Size = Globals.FontBoldOutline.MeasureString("Resupply");
-            SceneDrawer.AddString(EBlendMode.Hud, Globals.FontBoldOutline, "Resupply", P, C, 0.0f, Size * 0.5f, 1.0f, 0.0f);
-            P.Y += 50.0f;
-            SceneDrawer.AddInput(EBlendMode.Hud, CControlManager.EInput.ButtonAction, P, 0.0f, 0.4f, C);
         }
     }
 }
