@@ -274,7 +274,7 @@ namespace Wellalor.Game.Behavior
                     _GameObject.Scene.ProcessExplosion(SplashUnit, Location, _SplashRadius, _HitCharacters);
                 }
 
-                _GameObject.Scene.SpawnPrefab(_DetenationSpawn, false, "", "", Location);
+                if (!string.IsNullOrEmpty(_DetenationSpawn)) _GameObject.Scene.SpawnPrefab(_DetenationSpawn, false, "", "", Location);
             }
 
             _GameObject.Active = false;
