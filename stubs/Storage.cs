@@ -14,7 +14,7 @@ namespace Microsoft.Xna.Framework.Storage
         /// <summary>
         /// Folder that holds the containers; tests may point it elsewhere.
         /// </summary>
-        public static string RootDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+        public static string RootDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
 
         private StorageDevice()
         {
