@@ -2914,7 +2914,7 @@ namespace Wellalor.Game.Behavior
                 CPlayerState.CMapMarker marker = Globals.PlayerState.QuestObjectiveList[Globals.PlayerState.AssignedObjectiveNum].Marker;
 
                 // Room paths are compared without regard to slash direction or case.
-                if (marker.RoomSource.Replace('/', '\\').ToLower() == Globals.PlayerGameObject.Scene.CurrentRoom.ToLower())
+                if (marker.RoomSource.Replace('/', '\\').ToLower() == Globals.PlayerGameObject.Scene.CurrentRoom.Replace('/', '\\').ToLower())
                 {
                     SceneDrawer.AddSprite(Wellalor.Graphics.EBlendMode.Hud, _PingArrow,
                                           marker.Location,
