@@ -258,7 +258,7 @@ namespace Wellalor.Tests
         }
 
         [Fact]
-        public void QuickUseKeyUsesAHealthPackAndRunsItsScript()
+        public void QuickUseKeyAndItsHotKeyUseAHealthPackAndRunItsScript()
         {
             WriteScript("PlayHealthPack", "Global.TestQuickUse = 1;\n");
             CItemEntry HealthPack = new CItemEntry();
@@ -274,6 +274,13 @@ namespace Wellalor.Tests
 
                 Assert.Equal(1, Globals.PlayerState.GetItemCount("HealthPack"));
                 Assert.Equal(1, C2Script.GlobalProperties["TestQuickUse"].ValueInt);
+
+                // Bound to the third hot key, the 3 key uses it too.
+                Globals.PlayerState.UnlockWeapon("Blaster");
+                Globals.PlayerState.BindHotKeyToItem(2, "HealthPack");
+                InPlay(() => Press(Keys.D3));
+
+                Assert.Equal(0, Globals.PlayerState.GetItemCount("HealthPack"));
                 Globals.PlayerState.New();
             });
         }

@@ -20,14 +20,29 @@ namespace Wellalor.Interface
 
         public void EquipDirection(string Direction)
         {
-            EquipNumber(Array.IndexOf(_Directions, Direction));
+            _EquipWeapon(Array.IndexOf(_Directions, Direction));
+        }
+
+        /// <summary>
+        /// A weapon select key: uses the item bound to the hot key of that number, or else equips
+        /// the weapon in that slot.
+        /// </summary>
+        public void EquipNumber(int Index)
+        {
+            if (Index < Globals.PlayerState.HotKeyArray.Length && Globals.PlayerState.HotKeyArray[Index].Type == CPlayerState.CHotKey.EType.Item)
+            {
+                Globals.PlayerState.InvokeHotKey(Index);
+                return;
+            }
+
+            _EquipWeapon(Index);
         }
 
         /// <summary>
         /// Equips the weapon in the given slot. An empty slot, or the weapon already equipped,
         /// changes nothing, so this can be called every frame while a direction is held.
         /// </summary>
-        public void EquipNumber(int Index)
+        private void _EquipWeapon(int Index)
         {
             if (Index < 0 || Index >= _Directions.Length || Index >= Globals.PlayerState.WeaponUnlockList.Count)
             {
@@ -52,7 +67,7 @@ namespace Wellalor.Interface
             {
                 Index = 0;
             }
-            EquipNumber(Index);
+            _EquipWeapon(Index);
         }
 
         /// <summary>
