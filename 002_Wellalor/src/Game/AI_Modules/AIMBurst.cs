@@ -32,41 +32,6 @@ namespace Wellalor.Game.AI_Modules
             activeType = true;
         }
 
-        #region Accessors
-
-        public string WeaponType
-        {
-            get { return _WeaponType; }
-            // Setting the type rebuilds the weapon at once, as AIMShooter does.
-            set { _WeaponType = value; InitializeWeapon(); }
-        }
-
-        public float BurstDistance
-        {
-            get { return _BurstDistance; }
-            set { _BurstDistance = value; }
-        }
-
-        public int BurstCount
-        {
-            get { return _BurstCount; }
-            set { _BurstCount = value; }
-        }
-
-        public float BurstAngle
-        {
-            get { return _BurstAngle; }
-            set { _BurstAngle = value; }
-        }
-
-        public float ReloadLimit
-        {
-            get { return _ReloadLimit; }
-            set { _ReloadLimit = value; }
-        }
-
-        #endregion
-
         #region Save/Load
 
         public override void Save(CPropertyStream PropertyStream)

@@ -29,29 +29,6 @@ namespace Wellalor.Game.Behavior
 
         private CBeamCastInfo _BeamCastInfo;
 
-        [System.ComponentModel.Description("What team this beam is on; it does not hurt that team.")]
-        public string DamageTeam { get { return _DamageTeam; } set { _DamageTeam = value; } }
-
-        [System.ComponentModel.Description("Damage dealt each frame to a character in the beam.")]
-        public float DamageAmount { get { return _DamageAmount; } set { _DamageAmount = value; } }
-
-        public EDamageType DamageType { get { return _DamageType; } set { _DamageType = value; } }
-
-        public float DamageArmorPenetration { get { return _DamageArmorPenetration; } set { _DamageArmorPenetration = MathHelper.Saturate(value); } }
-
-        public float StunDuration { get { return _StunDuration; } set { _StunDuration = value; } }
-
-        [System.ComponentModel.Description("Length of the beam in pixels.")]
-        public float Range { get { return _Range; } set { _Range = value; } }
-
-        public float BeamWidth { get { return _BeamWidth; } set { _BeamWidth = value; } }
-
-        [System.ComponentModel.Description("How many characters the beam passes through.")]
-        public int PenetrationCount { get { return _PenetrationCount; } set { _PenetrationCount = value; } }
-
-        public Color ColorPrimary { get { return _ColorPrimary; } set { _ColorPrimary = value; } }
-        public Color ColorSecondary { get { return _ColorSecondary; } set { _ColorSecondary = value; } }
-
         public BEBeamEmitter(CGameObject GameObject)
             : base(GameObject)
         {

@@ -48,12 +48,6 @@ namespace Wellalor.Game.Behavior
         [System.ComponentModel.Browsable(false)]
         public Vector2 FiringVector { get { return _FiringVector; } set { _FiringVector = value; } }
 
-        [System.ComponentModel.Description("Where shots leave the turret, relative to its location when it points right; it turns with the turret.")]
-        public Vector2 FiringOrigin { get { return _FiringOrigin; } set { _FiringOrigin = value; } }
-
-        [System.ComponentModel.Description("The most the turret turns in one update, in radians.")]
-        public float RotationRate { get { return _RotationRate; } set { _RotationRate = value; } }
-
         #endregion
 
         #region Behavior Methods

@@ -18,13 +18,6 @@ namespace Wellalor.Game.Behavior
         public static readonly string TypeCode = "BEModConsole";
         public override string GetInstanceTypeCode() { return TypeCode; }
 
-        [System.ComponentModel.Description("Determines the difficulty of the hack")]
-        public int HackDifficulty
-        {
-            get { return _HackDifficulty; }
-            set { _HackDifficulty = value; }
-        }
-
         private int _HackDifficulty = 1;
 
         public int NumberOfGuards
@@ -44,18 +37,8 @@ namespace Wellalor.Game.Behavior
         }
 
         private bool _Hackable = true;
-        public bool Hackable
-        {
-            get { return _Hackable; }
-            set { _Hackable = value; }
-        }
 
         private string _MiscText;
-        public string MiscText
-        {
-            get { return _MiscText; }
-            set { _MiscText = value; }
-        }
 
         private int _EnemySpawnLimit = 5;
         [System.ComponentModel.Description("Enemy spawn limit for hacking.")]
@@ -73,20 +56,8 @@ namespace Wellalor.Game.Behavior
         }
 
         private string _FileDescription = "I Need a Description!";
-        [System.ComponentModel.Description("Description of the save file written by the console's save point option.")]
-        public string FileDescription
-        {
-            get { return _FileDescription; }
-            set { _FileDescription = value; }
-        }
 
         private string _SpawnName;
-        [System.ComponentModel.Description("Optional spawn point to resume at after a save from this console, or empty to resume where the player stood.")]
-        public string SpawnName
-        {
-            get { return _SpawnName; }
-            set { _SpawnName = value; }
-        }
 
         private float _Opacity = 0f;
 

@@ -127,7 +127,7 @@ namespace Wellalor.Game.Behavior
 
             // At the end of its range the shot just disappears.
             _DistanceTravelled += _GameObject.Velocity.Length();
-            if (!_Done && _DistanceTravelled >= _Range)
+            if (_DistanceTravelled >= _Range)
             {
                 Deactivate(false);
             }

@@ -1,6 +1,5 @@
 using System;
 
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 
 using Wellalor.Data;
@@ -27,20 +26,6 @@ namespace Wellalor.Game.Behavior
         {
             get { return _SoundEffectSource; }
             set { _SoundEffectSource = value; }
-        }
-
-        [System.ComponentModel.Description("Volume from 0 to 1 when the camera is on top of the sound.")]
-        public float Volume
-        {
-            get { return _Volume; }
-            set { _Volume = MathHelper.Saturate(value); }
-        }
-
-        [System.ComponentModel.Description("Whether the sound repeats until it is stopped.")]
-        public bool Loop
-        {
-            get { return _Loop; }
-            set { _Loop = value; }
         }
 
         public BESoundEffect(CGameObject GameObject)

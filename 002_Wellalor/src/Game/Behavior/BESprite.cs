@@ -50,46 +50,6 @@ namespace Wellalor.Game.Behavior
             }
         }
 
-        [Description("Width and height of one frame in pixels.")]
-        public int2 FrameSize
-        {
-            get { return _FrameSize; }
-            set { _FrameSize = value; }
-        }
-
-        [Description("Frames shown per second.")]
-        public float FrameRate
-        {
-            get { return _FrameRate; }
-            set { _FrameRate = value; }
-        }
-
-        [Description("Supply a value in the range -1000 (foreground) to 1000 (background) to determine what order this sprite is drawn in.")]
-        public int Depth
-        {
-            get { return (int)((((decimal)_Depth) * 2000.0m) - 1000.0m); }
-            set { _Depth = (float)((decimal)(MathHelper.Clamp(value, -1000, 1000) + 1000) / 2000.0m); }
-        }
-
-        [Description("Offset from the game object's location to the centre of the frame.")]
-        public Vector2 Position
-        {
-            get { return _Position; }
-            set { _Position = value; }
-        }
-
-        public float Scale
-        {
-            get { return _Scale; }
-            set { _Scale = value; }
-        }
-
-        public Color Color
-        {
-            get { return _Color; }
-            set { _Color = value; }
-        }
-
         public float CloakFactor
         {
             get { return _CloakFactor; }

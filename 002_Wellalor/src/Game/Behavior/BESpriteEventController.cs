@@ -21,20 +21,6 @@ namespace Wellalor.Game.Behavior
 
         private BESprite _Sprite;
 
-        [System.ComponentModel.Description("The row of the sprite sheet that holds the animation.")]
-        public int Row
-        {
-            get { return _Row; }
-            set { _Row = value; }
-        }
-
-        [System.ComponentModel.Description("How many frames of the row the animation plays.")]
-        public int FrameCount
-        {
-            get { return _FrameCount; }
-            set { _FrameCount = value; }
-        }
-
         public BESpriteEventController(CGameObject GameObject)
             : base(GameObject)
         {

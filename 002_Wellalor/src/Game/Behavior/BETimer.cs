@@ -22,13 +22,6 @@ namespace Wellalor.Game.Behavior
 
         private C2Script _Script;
 
-        [System.ComponentModel.Description("Seconds to wait before the script runs.")]
-        public float Duration
-        {
-            get { return _Duration; }
-            set { _Duration = value; }
-        }
-
         [System.ComponentModel.Description("The script to execute when the time is up.")]
         public string ScriptSource
         {
