@@ -137,28 +137,7 @@ namespace Wellalor.Game.Behavior
         {
             if (_Opacity > 0 && _Hackable)
             {
-                Vector2 PulledPosition = _GameObject.CenterWorld;
-                // As the prompt fades in it slides up by up to 10 units.
-                PulledPosition.Y += 10 * (1f - _Opacity);
-
-                Color Tint = Color.White * _Opacity;
-
-                if (_HackAttemptLimit != 0)
-                {
-                    Vector2 StringMeasurement = Globals.FontBoldOutline.MeasureString("Hack");
-                    SceneDrawer.AddString(EBlendMode.Hud, Globals.FontBoldOutline, "Hack", PulledPosition, Tint,
-                                     0f, StringMeasurement * 0.5f, 1f, 0f);
-
-                    PulledPosition.Y += 50;
-                    SceneDrawer.AddInput(EBlendMode.Hud, CControlManager.EInput.ButtonAction, PulledPosition, 0f, 0.4f, Tint);
-                }
-                else
-                {
-                    Tint = Color.Gray * _Opacity;
-                    Vector2 StringMeasurement = Globals.FontBoldOutline.MeasureString("Locked Out");
-                    SceneDrawer.AddString(EBlendMode.Hud, Globals.FontBoldOutline, "Locked Out", PulledPosition, Tint,
-                                     0f, StringMeasurement * 0.5f, 1f, 0f);
-                }
+                BEHackable.DrawPrompt(_GameObject, _Opacity, _HackAttemptLimit);
             }
         }
 
