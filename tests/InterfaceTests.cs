@@ -22,61 +22,36 @@ namespace Wellalor.Tests
         }
 
         [Fact]
-        public void ItemDatabaseSavedAndLoadedFindsItsEntriesById()
+        public void ShippedItemDatabaseFindsItsEntriesById()
         {
             CItemDatabase Database = new CItemDatabase();
-            CItemEntry HealthPack = new CItemEntry();
-            HealthPack.ID = "HealthPack";
-            HealthPack.MaxStack = 5;
-            HealthPack.OnUseScriptSource = "Scripts/HealthPack";
-            HealthPack.UseCondition = CItemEntry.UseConditions.NotAtFullHealth;
-            CItemEntry Keycard = new CItemEntry();
-            Keycard.ID = "RedKeycard";
-            Keycard.KeyCode = "Red";
-            Database.ItemEntryList.Add(HealthPack);
-            Database.ItemEntryList.Add(Keycard);
+            using (Stream Data = File.OpenRead(Path.Combine(_Engine.Folder, "Data", "ItemDatabase.prop")))
+                Database.Load(Data);
 
-            MemoryStream Stream = new MemoryStream();
-            Database.Save(Stream);
-            CItemDatabase Loaded = new CItemDatabase();
-            Loaded.Load(new MemoryStream(Stream.ToArray(), false));
-
-            Assert.Equal(2, Loaded.ItemEntryList.Count);
-            Assert.Equal(5, Loaded.FindItemEntry("HealthPack").MaxStack);
-            Assert.Equal("Scripts/HealthPack", Loaded.FindItemEntry("HealthPack").OnUseScriptSource);
-            Assert.Equal(CItemEntry.UseConditions.NotAtFullHealth, Loaded.FindItemEntry("HealthPack").UseCondition);
-            Assert.Equal("Red", Loaded.FindItemEntry("RedKeycard").KeyCode);
-            Assert.Null(Loaded.FindItemEntry("BlueKeycard"));
+            Assert.Equal(5, Database.FindItemEntry("HealthPack").MaxStack);
+            Assert.Equal("Scripts/healthpack", Database.FindItemEntry("HealthPack").OnUseScriptSource);
+            Assert.Equal(CItemEntry.UseConditions.NotAtFullHealth, Database.FindItemEntry("HealthPack").UseCondition);
+            Assert.Null(Database.FindItemEntry("BlueKeycard"));
+            Assert.Null(Database.FindItemEntry(null));
         }
 
         [Fact]
         public void ItemUsableBelowFullHealthIsRefusedAtFullHealthAndRunsBelowIt()
         {
-            Directory.CreateDirectory(Path.Combine(_Engine.Folder, "Data", "Scripts"));
-            File.WriteAllText(Path.Combine(_Engine.Folder, "Data", "Scripts", "TestMedkit.script"), "SetPlayerHealth(1000.0);\n");
-            CItemEntry Medkit = new CItemEntry();
-            Medkit.ID = "TestMedkit";
-            Medkit.MaxStack = 5;
-            Medkit.OnUseScriptSource = "Scripts/TestMedkit";
-            Medkit.UseCondition = CItemEntry.UseConditions.NotAtFullHealth;
-            Globals.ItemDatabase.ItemEntryList.Add(Medkit);
-            Globals.ItemDatabase.RebuildDictionary();
-
             Globals.PlayerState.New();
             float HealthMax = Globals.PlayerState.GetStat(EStat.HealthMax).Value;
-            Globals.PlayerState.AddItem("TestMedkit", 2, false);
+            Globals.PlayerState.AddItem("HealthPack", 2, false);
 
-            Globals.PlayerState.UseItem("TestMedkit");
-            Assert.Equal(2, Globals.PlayerState.GetItemCount("TestMedkit"));
+            Globals.PlayerState.UseItem("HealthPack");
+            Assert.Equal(2, Globals.PlayerState.GetItemCount("HealthPack"));
 
+            // The shipped health pack gives 40, capped at the maximum.
             Globals.PlayerState.Health = HealthMax - 30;
-            Globals.PlayerState.UseItem("TestMedkit");
-            Assert.Equal(1, Globals.PlayerState.GetItemCount("TestMedkit"));
+            Globals.PlayerState.UseItem("HealthPack");
+            Assert.Equal(1, Globals.PlayerState.GetItemCount("HealthPack"));
             Assert.Equal(HealthMax, Globals.PlayerState.Health);
 
-            Globals.PlayerState.RemoveItem("TestMedkit", 1);
-            Globals.ItemDatabase.ItemEntryList.Remove(Medkit);
-            Globals.ItemDatabase.RebuildDictionary();
+            Globals.PlayerState.New();
         }
 
         /// <summary>

@@ -83,28 +83,6 @@ namespace Wellalor.Tests
         }
 
         /// <summary>
-        /// Puts the entry into the loaded item database in place of any entry of its ID while the
-        /// steps run.
-        /// </summary>
-        static void WithItem(CItemEntry Entry, Action Steps)
-        {
-            CItemEntry Shipped = Globals.ItemDatabase.FindItemEntry(Entry.ID);
-            Globals.ItemDatabase.ItemEntryList.Remove(Shipped);
-            Globals.ItemDatabase.ItemEntryList.Add(Entry);
-            Globals.ItemDatabase.RebuildDictionary();
-            try
-            {
-                Steps();
-            }
-            finally
-            {
-                Globals.ItemDatabase.ItemEntryList.Remove(Entry);
-                if (Shipped != null) Globals.ItemDatabase.ItemEntryList.Add(Shipped);
-                Globals.ItemDatabase.RebuildDictionary();
-            }
-        }
-
-        /// <summary>
         /// The folder under the data folder where the program will look for it: it asks in lower
         /// case and takes that spelling first, then any spelling on disk.
         /// </summary>
@@ -260,62 +238,50 @@ namespace Wellalor.Tests
         [Fact]
         public void QuickUseKeyAndItsHotKeyUseAHealthPackAndRunItsScript()
         {
-            WriteScript("PlayHealthPack", "Global.TestQuickUse = 1;\n");
-            CItemEntry HealthPack = new CItemEntry();
-            HealthPack.ID = "HealthPack";
-            HealthPack.MaxStack = 5;
-            HealthPack.OnUseScriptSource = "Scripts/Tests/PlayHealthPack";
-            WithItem(HealthPack, () =>
-            {
-                EnterFirstRoom();
-                Globals.PlayerState.AddItem("HealthPack", 2, false);
+            EnterFirstRoom();
+            Globals.PlayerState.AddItem("HealthPack", 2, false);
+            float HealthMax = Globals.PlayerState.GetStat(EStat.HealthMax).Value;
+            Globals.PlayerState.Health = HealthMax - 100;
 
-                InPlay(() => Press(Keys.T));
+            InPlay(() => Press(Keys.T));
 
-                Assert.Equal(1, Globals.PlayerState.GetItemCount("HealthPack"));
-                Assert.Equal(1, C2Script.GlobalProperties["TestQuickUse"].ValueInt);
+            // The shipped health pack's script gives 40.
+            Assert.Equal(1, Globals.PlayerState.GetItemCount("HealthPack"));
+            Assert.Equal(HealthMax - 60, Globals.PlayerState.Health, 3);
 
-                // Bound to the third hot key, the 3 key uses it too.
-                Globals.PlayerState.UnlockWeapon("Blaster");
-                Globals.PlayerState.BindHotKeyToItem(2, "HealthPack");
-                InPlay(() => Press(Keys.D3));
+            // Bound to the third hot key, the 3 key uses it too.
+            Globals.PlayerState.UnlockWeapon("Blaster");
+            Globals.PlayerState.BindHotKeyToItem(2, "HealthPack");
+            InPlay(() => Press(Keys.D3));
 
-                Assert.Equal(0, Globals.PlayerState.GetItemCount("HealthPack"));
-                Globals.PlayerState.New();
-            });
+            Assert.Equal(0, Globals.PlayerState.GetItemCount("HealthPack"));
+            Globals.PlayerState.New();
         }
 
         [Fact]
         public void ReducingGivesHalfTheNanoCostOfWhatIsRemovedAndFabricatingChargesOnlyForWhatFits()
         {
-            CItemEntry Cell = new CItemEntry();
-            Cell.ID = "PlayTestCell";
-            Cell.MaxStack = 5;
-            Cell.NanoGenCount = 5;
-            Cell.NanoGenCost = 10;
-            WithItem(Cell, () =>
-            {
-                Globals.PlayerState.New();
-                Globals.PlayerState.GetStat(EStat.NanoVolumeMax).BaseValue = 100;
+            // Machine gun rounds come in batches of 20 for 10 nano, up to 200.
+            Globals.PlayerState.New();
+            Globals.PlayerState.GetStat(EStat.NanoVolumeMax).BaseValue = 100;
 
-                // Only 2 of a batch of 5 are held: all go, for 2/5 of half the cost.
-                Globals.PlayerState.AddItem("PlayTestCell", 2, false);
-                Globals.PlayerState.ReduceItemToNanoFluid("PlayTestCell");
-                Assert.Equal(0, Globals.PlayerState.GetItemCount("PlayTestCell"));
-                Assert.Equal(2, Globals.PlayerState.NanoVolume, 3);
+            // Only 8 of a batch are held: all go, for 8/20 of half the cost.
+            Globals.PlayerState.AddItem("MachineGunAmmo", 8, false);
+            Globals.PlayerState.ReduceItemToNanoFluid("MachineGunAmmo");
+            Assert.Equal(0, Globals.PlayerState.GetItemCount("MachineGunAmmo"));
+            Assert.Equal(2, Globals.PlayerState.NanoVolume, 3);
 
-                // With 3 of 5 held only 2 fit, and only they are paid for.
-                Globals.PlayerState.NanoVolume = 20;
-                Globals.PlayerState.AddItem("PlayTestCell", 3, false);
-                Globals.PlayerState.FabricateItemFromNanoFluid("PlayTestCell");
-                Assert.Equal(5, Globals.PlayerState.GetItemCount("PlayTestCell"));
-                Assert.Equal(16, Globals.PlayerState.NanoVolume, 3);
+            // With 190 held only 10 fit, and only they are paid for.
+            Globals.PlayerState.NanoVolume = 20;
+            Globals.PlayerState.AddItem("MachineGunAmmo", 190, false);
+            Globals.PlayerState.FabricateItemFromNanoFluid("MachineGunAmmo");
+            Assert.Equal(200, Globals.PlayerState.GetItemCount("MachineGunAmmo"));
+            Assert.Equal(15, Globals.PlayerState.NanoVolume, 3);
 
-                // A full stack costs nothing.
-                Globals.PlayerState.FabricateItemFromNanoFluid("PlayTestCell");
-                Assert.Equal(16, Globals.PlayerState.NanoVolume, 3);
-                Globals.PlayerState.New();
-            });
+            // A full stack costs nothing.
+            Globals.PlayerState.FabricateItemFromNanoFluid("MachineGunAmmo");
+            Assert.Equal(15, Globals.PlayerState.NanoVolume, 3);
+            Globals.PlayerState.New();
         }
 
         [Fact]
@@ -449,40 +415,34 @@ namespace Wellalor.Tests
             Globals.SkillDatabase.SkillEntryList.Add(Toughness);
             Globals.SkillDatabase.SkillEntryList.Add(Costly);
             Globals.SkillDatabase.RebuildDictionary();
-            CItemEntry Node = new CItemEntry();
-            Node.ID = "UpgradeNode";
-            Node.MaxStack = 99;
             try
             {
-                WithItem(Node, () =>
-                {
-                    Globals.PlayerState.New();
-                    float HealthMax = Globals.PlayerState.GetStat(EStat.HealthMax).Value;
-                    Globals.PlayerState.AddItem("UpgradeNode", 3, false);
+                Globals.PlayerState.New();
+                float HealthMax = Globals.PlayerState.GetStat(EStat.HealthMax).Value;
+                Globals.PlayerState.AddItem("UpgradeNode", 3, false);
 
-                    IUserInterface PauseScreen = new IUserInterface();
-                    PauseScreen.Showing = true;
-                    UIPauseScreen_Upgrade Upgrades = new UIPauseScreen_Upgrade(PauseScreen);
-                    Upgrades.Showing = true;
+                IUserInterface PauseScreen = new IUserInterface();
+                PauseScreen.Showing = true;
+                UIPauseScreen_Upgrade Upgrades = new UIPauseScreen_Upgrade(PauseScreen);
+                Upgrades.Showing = true;
 
-                    // Up from the first row wraps to the last, which costs more than is held: the
-                    // error is dismissed and nothing is spent.
-                    PressKey(Upgrades, Keys.Up);
-                    PressKey(Upgrades, Keys.Enter);
-                    PressKey(Upgrades, Keys.Enter);
-                    Assert.Null(Globals.PlayerState.GetSkillUnlock("PlayTestCostly"));
-                    Assert.Equal(3, Globals.PlayerState.GetItemCount("UpgradeNode"));
+                // Up from the first row wraps to the last, which costs more than is held: the
+                // error is dismissed and nothing is spent.
+                PressKey(Upgrades, Keys.Up);
+                PressKey(Upgrades, Keys.Enter);
+                PressKey(Upgrades, Keys.Enter);
+                Assert.Null(Globals.PlayerState.GetSkillUnlock("PlayTestCostly"));
+                Assert.Equal(3, Globals.PlayerState.GetItemCount("UpgradeNode"));
 
-                    // The row above is affordable: confirmed, it is bought and changes its stat.
-                    PressKey(Upgrades, Keys.Up);
-                    PressKey(Upgrades, Keys.Enter);
-                    PressKey(Upgrades, Keys.Enter);
-                    Assert.NotNull(Globals.PlayerState.GetSkillUnlock("PlayTestToughness"));
-                    Assert.Equal(1, Globals.PlayerState.GetItemCount("UpgradeNode"));
-                    Assert.Equal(HealthMax + 25, Globals.PlayerState.GetStat(EStat.HealthMax).Value, 3);
-                    Assert.False(PlayState.ConfirmationBox.Showing);
-                    Globals.PlayerState.New();
-                });
+                // The row above is affordable: confirmed, it is bought and changes its stat.
+                PressKey(Upgrades, Keys.Up);
+                PressKey(Upgrades, Keys.Enter);
+                PressKey(Upgrades, Keys.Enter);
+                Assert.NotNull(Globals.PlayerState.GetSkillUnlock("PlayTestToughness"));
+                Assert.Equal(1, Globals.PlayerState.GetItemCount("UpgradeNode"));
+                Assert.Equal(HealthMax + 25, Globals.PlayerState.GetStat(EStat.HealthMax).Value, 3);
+                Assert.False(PlayState.ConfirmationBox.Showing);
+                Globals.PlayerState.New();
             }
             finally
             {
@@ -495,6 +455,9 @@ namespace Wellalor.Tests
         [Fact]
         public void KilledPlayerBringsUpTheGameOverScreenWhichLeadsBackToFileSelect()
         {
+            // A slot begun in this session is listed by its description on the way back.
+            int Slot = CSaveManager.SaveGameSlotCount - 3;
+            Globals.SaveManager.OpenGameAtSlot(Slot);
             EnterFirstRoom();
             FieldInfo GameOverField = typeof(CPlayState).GetField("_GameOverScreen", BindingFlags.NonPublic | BindingFlags.Instance);
 
@@ -517,12 +480,16 @@ namespace Wellalor.Tests
                 object Menu = typeof(CPlayState).GetField("_MainMenuScreen", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PlayState);
                 Assert.True(((IUserInterface)Menu).Showing);
                 Assert.Equal("FileSelect", Menu.GetType().GetField("_CurrentScreen", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Menu).ToString());
+                object Option = ((Array)Menu.GetType().GetField("_FileSelect_Options", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Menu)).GetValue(Slot);
+                Assert.Equal("New Game", Option.GetType().GetField("Text").GetValue(Option));
 
                 // With the menu away again the faded screen is dropped.
                 ((IUserInterface)Menu).Showing = false;
                 Frame();
                 Assert.Null(GameOverField.GetValue(PlayState));
             });
+            Globals.SaveManager.CloseGame();
+            Globals.SaveManager.DeleteGameAtSlot(Slot);
             Globals.PlayerState.New();
         }
     }

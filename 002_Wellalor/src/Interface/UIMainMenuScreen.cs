@@ -292,6 +292,7 @@ namespace Wellalor.Interface
 			_CurrentScreen = EScreen.FileSelect;
 			_NextScreen = EScreen.FileSelect;
 			_CurrentScreenOpacity = 0;
+			_FileSelect_BuildOptions();
 
 			PlayMenuSong();
 		}
@@ -925,7 +926,7 @@ namespace Wellalor.Interface
 
 					for (int i = 0; i < _FileSelect_Options.Length; i++)
 					{
-						var color = (i == _FileSelect_SelectedIndex && !_OptionsScreenOptionSelected ? Color.White : Color.Cyan) * _CurrentScreenOpacity;
+						var color = (i == _FileSelect_SelectedIndex && !_OptionsScreenOptionSelected && !_CreditsOptionSelected ? Color.White : Color.Cyan) * _CurrentScreenOpacity;
 						var option = _FileSelect_Options[i];
 						InterfaceDrawer.DrawString(SpriteBatch, Globals.FontNormal, "slot " + (i + 1), new Vector2(option.Area.X - 100, option.Area.Y + 50) - _FileSelect_ScrollOffset, color, -0.1f, Vector2.Zero, 0.5f, SpriteEffects.None, 0);
 						InterfaceDrawer.DrawString(SpriteBatch, Globals.FontBoldGlow, option.Text, new Vector2(option.Area.X, option.Area.Y) - _FileSelect_ScrollOffset + new Vector2(15, 15), color, 0, Vector2.Zero, 0.8f, SpriteEffects.None, 0);

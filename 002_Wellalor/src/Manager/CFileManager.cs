@@ -90,23 +90,23 @@ namespace Wellalor.Manager
             if (Path.DirectorySeparatorChar == '\\')
                 return WindowsPath;
 
-            string[] Parts = WindowsPath.Split('\\', '/');
-            string Found = (Parts[0] == "") ? "/" : ".";
-            for (int i = (Parts[0] == "") ? 1 : 0; i < Parts.Length; i++)
+            string Found = WindowsPath.StartsWith("\\") || WindowsPath.StartsWith("/") ? "/" : ".";
+            foreach (string Part in WindowsPath.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                if (Parts[i] == "")
-                    continue;
-
-                string Exact = Path.Combine(Found, Parts[i]);
-                if (File.Exists(Exact) || Directory.Exists(Exact) || !Directory.Exists(Found))
+                string Exact = Path.Combine(Found, Part);
+                if (!Path.Exists(Exact) && Directory.Exists(Found))
                 {
-                    Found = Exact;
-                    continue;
+                    foreach (string Entry in Directory.EnumerateFileSystemEntries(Found))
+                    {
+                        if (string.Equals(Path.GetFileName(Entry), Part, StringComparison.OrdinalIgnoreCase))
+                        {
+                            Exact = Entry;
+                            break;
+                        }
+                    }
                 }
 
-                string Match = Directory.EnumerateFileSystemEntries(Found).FirstOrDefault(
-                    Entry => string.Equals(Path.GetFileName(Entry), Parts[i], StringComparison.OrdinalIgnoreCase));
-                Found = Match ?? Exact;
+                Found = Exact;
             }
 
             return Found;
@@ -189,8 +189,7 @@ namespace Wellalor.Manager
         /// <returns>A Stream.</returns>
         public Stream OpenFile(string FileName)
         {
-            // The name is lowercased before joining. Other lookups here keep the caller's case,
-            // which matters only on case-sensitive file systems.
+            // The name is lowercased before joining; FindOnDisk finds it on disk in any case.
             FileName = FileName.ToLower().Replace('/', '\\');
 
             for (int i = _DataFolderList.Count - 1; i >= 0; i--)

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Wellalor.Data;
 
 namespace Wellalor.Game.Animator
 {
@@ -10,11 +9,6 @@ namespace Wellalor.Game.Animator
     /// </summary>
     class ANWait : IAnimator
     {
-        public override string GetInstanceTypeCode()
-        {
-            return TypeCode;
-        }
-
         public float Duration = 0f;
         public float DurationCounter = 0f;
 
@@ -29,23 +23,5 @@ namespace Wellalor.Game.Animator
             DurationCounter += (float)(GameTime.ElapsedGameTime.TotalSeconds);
             return DurationCounter >= Duration;
         }
-
-        public override void Save(CPropertyStream PropertyStream)
-        {
-            PropertyStream.Save_Float32("Duration", Duration);
-            PropertyStream.Save_Float32("DurationCounter", DurationCounter);
-            PropertyStream.Save_Done();
-        }
-
-        public override void Load(CPropertyStream PropertyStream)
-        {
-            while (PropertyStream.Load())
-            {
-                if (PropertyStream.Check("Duration", PropertyType.Float32)) Duration = PropertyStream.Value_Float32;
-                else if (PropertyStream.Check("DurationCounter", PropertyType.Float32)) DurationCounter = PropertyStream.Value_Float32;
-            }
-        }
-
-        public static readonly string TypeCode = "ANWait";
     }
 }

@@ -448,8 +448,7 @@ namespace Wellalor.Game.Behavior
             if (_CharacterBehavior == null) return;
 
             _CharacterBehavior.StopAllSounds();
-            // BECharacter.Deactivate may already have disposed the idle loop.
-            if (_CharacterBehavior.IdleSEffect != null && !_CharacterBehavior.IdleSEffect.IsDisposed) _CharacterBehavior.IdleSEffect.Stop();
+            if (_CharacterBehavior.IdleSEffect != null) _CharacterBehavior.IdleSEffect.Stop();
 
             _StopWeaponSounds();
         }

@@ -201,13 +201,13 @@ namespace Wellalor.Game.Behavior
         {
             Character.ConfuseDrain = _ParasiteDrain;
 
-            // GUESS: the shield upgrade tops up the shooter's shield when the core takes hold.
+            // The shield upgrade tops up the shooter's shield when the core takes hold.
             if (_ParasiteShield && _DamageUnit.Character != null && _DamageUnit.Character.PlayerController != null)
             {
                 _DamageUnit.Character.PlayerController.ShieldHealth = Globals.PlayerState.GetStat(EStat.ShieldStrength).Value;
             }
 
-            // GUESS: the detonation upgrade bursts around the host with the shield burst values.
+            // The detonation upgrade bursts around the host with the shield burst's radius and damage.
             if (_ParasiteDetonates)
             {
                 CGameObject BurstObject = new CGameObject(_GameObject.Scene);

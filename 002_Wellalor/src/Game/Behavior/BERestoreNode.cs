@@ -18,8 +18,7 @@ namespace Wellalor.Game.Behavior
 
         protected override void _Activate()
         {
-            Globals.PlayerState.Health = Globals.PlayerState.GetStat(EStat.HealthMax).Value;
-            Globals.PlayerState.ArmorIntegrity = Globals.PlayerState.GetStat(EStat.ArmorIntegrityMax).Value;
+            Globals.PlayerControllerBehavior.MaxHealthAndArmor();
             Globals.PlayerControllerBehavior.ShieldHealth = Globals.PlayerState.GetStat(EStat.ShieldStrength).Value;
         }
     }

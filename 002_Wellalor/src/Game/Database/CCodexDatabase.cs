@@ -17,26 +17,8 @@ namespace Wellalor.Game.Database
         }
 
         /// <summary>
-        /// Each entry writes itself straight to the raw stream between the list header and its end
-        /// marker, so Load reads entries from that same stream in the same order.
-        /// </summary>
-        public void Save(Stream StreamOut)
-        {
-            CPropertyStream PropertyStream = new CPropertyStream(StreamOut);
-
-            PropertyStream.Save_List("CodexEntryList", _CodexEntryList.Count);
-            for (int i = 0; i < _CodexEntryList.Count; i++)
-            {
-                CCodexEntry CodexEntry = (CCodexEntry)_CodexEntryList[i];
-                CodexEntry.Save(StreamOut);
-            }
-            PropertyStream.Save_List_Done();
-
-            PropertyStream.Save_Done();
-        }
-
-        /// <summary>
-        /// Clears the list first, so a load replaces the whole catalogue.
+        /// Clears the list first, so a load replaces the whole catalogue. Each entry is read
+        /// straight from the raw stream between the list header and its end marker.
         /// </summary>
         public void Load(Stream StreamIn)
         {
@@ -52,7 +34,6 @@ namespace Wellalor.Game.Database
                     for (int i = 0; i < ListSize; i++)
                     {
                         CCodexEntry CodexEntry = new CCodexEntry();
-                        // Entries are read from the underlying stream, mirroring how Save writes them.
                         CodexEntry.Load(StreamIn);
 
                         _CodexEntryList.Add(CodexEntry);

@@ -16,14 +16,6 @@ namespace Wellalor.Game.Database
         [Description("Unique identifier to reference this codex entry by.")]
         public string           ID                      { get { return _ID; } set { _ID=value; } }
 
-        public void Save(Stream StreamOut)
-        {
-            CPropertyStream PropertyStream = new CPropertyStream(StreamOut);
-
-            PropertyStream.Save_String   ("ID",                    _ID);
-
-            PropertyStream.Save_Done();
-        }
         public void Load(Stream StreamIn)
         {
             CPropertyStream PropertyStream = new CPropertyStream(StreamIn);

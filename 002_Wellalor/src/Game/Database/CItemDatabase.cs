@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Wellalor.Data;
@@ -6,18 +5,11 @@ using Wellalor.Data;
 namespace Wellalor.Game.Database
 {
     /// <summary>
-    /// Holds item entries in load order in the list and keyed by ID in the dictionary.
-    /// Anything that edits the list must call RebuildDictionary, or lookups go stale.
+    /// Holds the item entries keyed by ID.
     /// </summary>
     public class CItemDatabase
     {
-        private ArrayList _ItemEntryList = new ArrayList();
         private Dictionary<string, CItemEntry> _ItemEntryDictionary = new Dictionary<string, CItemEntry>();
-
-        public ArrayList ItemEntryList
-        {
-            get { return _ItemEntryList; }
-        }
 
         /// <summary>
         /// Returns null for a null ID or an unknown ID instead of throwing.
@@ -31,43 +23,11 @@ namespace Wellalor.Game.Database
         }
 
         /// <summary>
-        /// With duplicate IDs the later entry in the list wins.
-        /// </summary>
-        public void RebuildDictionary()
-        {
-            _ItemEntryDictionary.Clear();
-            for (int i = 0; i < _ItemEntryList.Count; i++)
-            {
-                CItemEntry ItemEntry = (CItemEntry)_ItemEntryList[i];
-                _ItemEntryDictionary[ItemEntry.ID] = ItemEntry;
-            }
-        }
-
-        /// <summary>
-        /// Each entry writes itself straight to the raw stream between the list header and its end
-        /// marker, so Load reads entries from that same stream in the same order.
-        /// </summary>
-        public void Save(Stream StreamOut)
-        {
-            CPropertyStream PropertyStream = new CPropertyStream(StreamOut);
-
-            PropertyStream.Save_List("ItemEntryList", _ItemEntryList.Count);
-            for (int i = 0; i < _ItemEntryList.Count; i++)
-            {
-                CItemEntry ItemEntry = (CItemEntry)_ItemEntryList[i];
-                ItemEntry.Save(StreamOut);
-            }
-            PropertyStream.Save_List_Done();
-
-            PropertyStream.Save_Done();
-        }
-
-        /// <summary>
-        /// Clears both collections first, so a load replaces the whole catalogue.
+        /// Clears the dictionary first, so a load replaces the whole catalogue. Each entry is read
+        /// straight from the raw stream between the list header and its end marker.
         /// </summary>
         public void Load(Stream StreamIn)
         {
-            _ItemEntryList.Clear();
             _ItemEntryDictionary.Clear();
 
             CPropertyStream PropertyStream = new CPropertyStream(StreamIn);
@@ -80,11 +40,9 @@ namespace Wellalor.Game.Database
                     for (int i = 0; i < ListSize; i++)
                     {
                         CItemEntry ItemEntry = new CItemEntry();
-                        // Entries are read from the underlying stream, mirroring how Save writes them.
                         ItemEntry.Load(StreamIn);
 
-                        _ItemEntryList.Add(ItemEntry);
-                        // A repeated ID replaces the earlier dictionary entry while both stay in the list.
+                        // A repeated ID replaces the earlier entry.
                         _ItemEntryDictionary[ItemEntry.ID] = ItemEntry;
                     }
                     PropertyStream.HandleListEnd();

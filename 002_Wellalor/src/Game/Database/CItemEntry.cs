@@ -6,8 +6,7 @@ using Wellalor.Data;
 namespace Wellalor.Game.Database
 {
     /// <summary>
-    /// One item definition. Save and Load write and read every field under its own key in a
-    /// CPropertyStream.
+    /// One item definition, read from a CPropertyStream with every field under its own key.
     /// </summary>
     [Serializable]
     public class CItemEntry
@@ -58,25 +57,6 @@ namespace Wellalor.Game.Database
         [Description("Condition that must hold for the item to be used.")]
         public UseConditions    UseCondition            { get { return _UseCondition; } set { _UseCondition=value; } }
 
-        public void Save(Stream StreamOut)
-        {
-            CPropertyStream PropertyStream = new CPropertyStream(StreamOut);
-
-            // These names must match the ones checked in Load, or the value is dropped when read back.
-            PropertyStream.Save_String   ("ID",                    _ID);
-            PropertyStream.Save_String   ("Name",                  _Name);
-            PropertyStream.Save_String   ("Description",           _Description);
-            PropertyStream.Save_String   ("IconSource",            _IconSource);
-            PropertyStream.Save_String   ("PickupSoundFX",         _PickupSoundFX);
-            PropertyStream.Save_String   ("KeyCode",               _KeyCode);
-            PropertyStream.Save_SInt32   ("MaxStack",              _MaxStack);
-            PropertyStream.Save_SInt32   ("NanoGenCost",           _NanoGenCost);
-            PropertyStream.Save_SInt32   ("NanoGenCount",          _NanoGenCount);
-            PropertyStream.Save_String   ("OnUseScriptSource",     _OnUseScriptSource);
-            PropertyStream.Save_SInt32   ("UseCondition",          (int)_UseCondition);
-
-            PropertyStream.Save_Done();
-        }
         public void Load(Stream StreamIn)
         {
             CPropertyStream PropertyStream = new CPropertyStream(StreamIn);
