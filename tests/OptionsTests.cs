@@ -161,31 +161,26 @@ namespace Wellalor.Tests
         [Fact]
         public void ObjectiveAssignedOnTheObjectivesTabIsWhereThePingedNavigationPoints()
         {
+            // Room A's start gives the shipped quest: the technician's tip here, then the hack
+            // panel in room B.
             IGameState Previous = StartPlayTest("rooms\\room_a.room");
             try
             {
                 CPlayState PlayState = Globals.StateManager.State as CPlayState;
                 CPlayerState Player = Globals.PlayerState;
-                Player.AddQuest("TestQuest", "Test Quest", "Two places to go.");
-                Player.AddQuestObjective("TestQuest", "Here", "Stay Here", "A place in this room.");
-                Player.AddQuestObjective("TestQuest", "There", "Go There", "A place in room B.");
-                Player.AddMapMarker("HereMarker", "rooms/room_a.room", 700, 600);
-                Player.GetMapMarker("HereMarker").LinkWithObjective("Here");
-                Player.AddMapMarker("ThereMarker", "rooms/room_b.room", 300, 600);
-                Player.GetMapMarker("ThereMarker").LinkWithObjective("There");
-                Assert.Equal("Here", Player.AssignedObjectiveID);
+                Assert.Equal("QuestTip", Player.AssignedObjectiveID);
 
                 // An objective in another room: the nav points at the door that leads there.
                 AssignOnObjectivesTab(Keys.Down);
-                Assert.Equal("There", Player.AssignedObjectiveID);
+                Assert.Equal("QuestHack", Player.AssignedObjectiveID);
                 Assert.Equal(0, PlayState.PauseScreen.Opacity);
                 CGameObject Door = PlayState.Scene.FindGameObjectWithName("DoorToB");
                 Assert.Equal(new Vector2(Door.CenterWorld.X, Door.LocationWorld.Y), PingedNavTarget(PlayState));
 
                 // An objective in this room: the nav points at its marker.
                 AssignOnObjectivesTab(Keys.Up);
-                Assert.Equal("Here", Player.AssignedObjectiveID);
-                Assert.Equal(new Vector2(700, 600), PingedNavTarget(PlayState));
+                Assert.Equal("QuestTip", Player.AssignedObjectiveID);
+                Assert.Equal(Player.GetMapMarker("QuestTipMarker").Location, PingedNavTarget(PlayState));
             }
             finally
             {
