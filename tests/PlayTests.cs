@@ -492,5 +492,121 @@ namespace Wellalor.Tests
             Globals.SaveManager.DeleteGameAtSlot(Slot);
             Globals.PlayerState.New();
         }
+
+        /// <summary>
+        /// The player's shots spawned this frame and not yet taken into the scene.
+        /// </summary>
+        static List<BEProjectile> NewPlayerShots(CScene Scene)
+        {
+            List<BEProjectile> Shots = new List<BEProjectile>();
+            foreach (CGameObject Object in Scene.AddGameObjectList)
+            {
+                BEProjectile Shot = Object.FindBehavior(BEProjectile.TypeCode) as BEProjectile;
+                if (Shot != null && Shot.DamageUnit.Character == Globals.PlayerControllerBehavior.CharacterBehavior)
+                    Shots.Add(Shot);
+            }
+            return Shots;
+        }
+
+        /// <summary>
+        /// A standing enemy of the shipped Grunt entry, out of gravity's reach so it stays where it is put.
+        /// </summary>
+        static BEEnemyController PlaceStandingGrunt(CScene Scene, Vector2 Location)
+        {
+            CGameObject Enemy = new CGameObject(Scene);
+            Enemy.Location = Location;
+            BECharacter Character = new BECharacter(Enemy);
+            Character.Team = "Enemies";
+            Character.CharacterEntryID = "Grunt";
+            Character.GravityEnabled = false;
+            BEEnemyController Controller = new BEEnemyController(Enemy);
+            Enemy.Start();
+            return Controller;
+        }
+
+        [Fact]
+        public void ShotgunShotSpendsOneShellForItsPelletsAndBonusPelletsWithinItsReducedSpread()
+        {
+            CScene Scene = EnterFirstRoom();
+            CWeaponEntry Shotgun = Globals.WeaponDatabase.FindWeaponEntry("Shotgun");
+            Globals.PlayerState.UnlockWeapon("Shotgun");
+            Globals.PlayerState.AddItem(Shotgun.AmmoItemEntryID, 10, false);
+            Globals.PlayerControllerBehavior.SetEquippedWeapon("Shotgun");
+            Globals.PlayerState.GetStat(EStat.ShotgunBonusPellets).BaseValue = 2;
+            Globals.PlayerState.GetStat(EStat.SpreadReduction).BaseValue = 0.5f;
+
+            // Fire is bound to a key, as the controls screen lets the player do.
+            Globals.ControlManager.MapControlToInput(5, Buttons.None, Keys.L, MouseButtons.None);
+            try
+            {
+                InPlay(() =>
+                {
+                    Frame(Keys.L);
+                    List<BEProjectile> Pellets = NewPlayerShots(Scene);
+                    Assert.Equal(Shotgun.ProjectilesPerShotCount + 2, Pellets.Count);
+                    Assert.Equal(9, Globals.PlayerState.GetItemCount(Shotgun.AmmoItemEntryID));
+
+                    // Each pellet leaves up to half the spread off the aim, and they do not all fly alike.
+                    Vector2 Aim = Globals.PlayerControllerBehavior.EquippedWeapon.Direction;
+                    List<float> Angles = new List<float>();
+                    foreach (BEProjectile Pellet in Pellets)
+                    {
+                        Vector2 Heading = Pellet.GameObject.Velocity;
+                        float Angle = (float)Math.Atan2(Aim.X * Heading.Y - Aim.Y * Heading.X, Vector2.Dot(Aim, Heading));
+                        Assert.True(Math.Abs(Angle) <= Shotgun.AccuracyHalfAngle * 0.5f * Math.PI / 180 + 0.0001, "pellet " + Angle);
+                        Angles.Add(Angle);
+                    }
+                    Assert.Contains(Angles, Angle => Angle != Angles[0]);
+
+                    foreach (BEProjectile Pellet in Pellets) Pellet.GameObject.Active = false;
+                    Frame();
+                });
+            }
+            finally
+            {
+                Globals.ControlManager.MapControlToInput(5, Buttons.None, Keys.None, MouseButtons.Left);
+                Globals.PlayerState.New();
+            }
+        }
+
+        [Fact]
+        public void LaserBeamDamagesTheFirstEnemyOnItsLineAndNotOneBehindItOrOneOffIt()
+        {
+            CScene Scene = EnterFirstRoom();
+            CWeaponEntry Laser = Globals.WeaponDatabase.FindWeaponEntry("LaserBeam");
+            Globals.PlayerState.UnlockWeapon("LaserBeam");
+            Globals.PlayerState.AddItem(Laser.AmmoItemEntryID, 50, false);
+            Globals.PlayerControllerBehavior.SetEquippedWeapon("LaserBeam");
+
+            Globals.ControlManager.MapControlToInput(5, Buttons.None, Keys.L, MouseButtons.None);
+            try
+            {
+                InPlay(() =>
+                {
+                    Frame();
+                    Vector2 Origin = Globals.PlayerControllerBehavior.EquippedWeapon.Location;
+                    Vector2 Aim = Globals.PlayerControllerBehavior.EquippedWeapon.Direction;
+                    Vector2 Side = new Vector2(Aim.Y, -Aim.X);
+                    BEEnemyController OnLine = PlaceStandingGrunt(Scene, Origin + Aim * 400);
+                    BEEnemyController Behind = PlaceStandingGrunt(Scene, Origin + Aim * 700);
+                    BEEnemyController OffLine = PlaceStandingGrunt(Scene, Origin + Aim * 400 + Side * 300);
+                    Frame();
+
+                    // With the shipped one laser contact, the beam stops at the first enemy it meets.
+                    for (int i = 0; i < 20; i++) Frame(Keys.L);
+                    Assert.True(OnLine.CurrentHealth < OnLine.StartingHealth);
+                    Assert.Equal(Behind.StartingHealth, Behind.CurrentHealth);
+                    Assert.Equal(OffLine.StartingHealth, OffLine.CurrentHealth);
+
+                    OnLine.GameObject.Active = Behind.GameObject.Active = OffLine.GameObject.Active = false;
+                    Frame();
+                });
+            }
+            finally
+            {
+                Globals.ControlManager.MapControlToInput(5, Buttons.None, Keys.None, MouseButtons.Left);
+                Globals.PlayerState.New();
+            }
+        }
     }
 }
