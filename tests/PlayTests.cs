@@ -608,5 +608,70 @@ namespace Wellalor.Tests
                 Globals.PlayerState.New();
             }
         }
+
+        /// <summary>
+        /// Jumps from the ground, lets go, and presses jump again on the way up: true when that
+        /// press sends the player upward faster than before it.
+        /// </summary>
+        static bool SecondJumpPressLifts(CGameObject Player)
+        {
+            for (int i = 0; i < 60; i++) Frame();
+            Frame(Keys.Space);
+            for (int i = 0; i < 6; i++) Frame();
+            float Before = Player.Velocity.Y;
+            Frame(Keys.Space);
+            return Player.Velocity.Y < Before;
+        }
+
+        [Fact]
+        public void JumpPressedAgainInTheAirLiftsThePlayerOnlyOnceDoubleJumpIsUnlocked()
+        {
+            EnterFirstRoom();
+            CGameObject Player = Globals.PlayerGameObject;
+
+            InPlay(() =>
+            {
+                Assert.False(SecondJumpPressLifts(Player));
+                Globals.PlayerState.UnlockSkill("DoubleJump");
+                Assert.True(SecondJumpPressLifts(Player));
+            });
+            Globals.PlayerState.New();
+        }
+
+        /// <summary>
+        /// Taps the skill key and lets a third of a second pass: how far the player went along X.
+        /// </summary>
+        static float SkillTapDistance(CGameObject Player)
+        {
+            float Start = Player.LocationWorld.X;
+            Frame(Keys.C);
+            for (int i = 0; i < 20; i++) Frame();
+            return Math.Abs(Player.LocationWorld.X - Start);
+        }
+
+        [Fact]
+        public void DashPushesThePlayerAlongAndTheNextWaitsForTheBoostCooldownDash1Gives()
+        {
+            EnterFirstRoom();
+            CGameObject Player = Globals.PlayerGameObject;
+
+            InPlay(() =>
+            {
+                for (int i = 0; i < 60; i++) Frame();
+                // The base boost cooldown is 0, which leaves the dash off.
+                Assert.Equal(0, SkillTapDistance(Player), 3);
+
+                // The first ability bought becomes the active skill; its tutorial message is
+                // marked read, so no message box holds the player.
+                Globals.PlayerState.UnlockSkill("Dash1");
+                Globals.PlayerState.ReadSkillTutorial = true;
+                Assert.True(SkillTapDistance(Player) > 100);
+                Assert.Equal(0, SkillTapDistance(Player), 3);
+
+                for (int i = 0; i < 60 * Globals.PlayerState.GetStat(EStat.BoostCooldown).Value / 1000; i++) Frame();
+                Assert.True(SkillTapDistance(Player) > 100);
+            });
+            Globals.PlayerState.New();
+        }
     }
 }
