@@ -524,43 +524,21 @@ namespace Wellalor.Tests
             return Controller;
         }
 
-        [Fact]
-        public void ShotgunShotSpendsOneShellForItsPelletsAndBonusPelletsWithinItsReducedSpread()
+        /// <summary>
+        /// In the first room with the weapon picked up, equipped and given the ammo, runs the steps
+        /// in play with Fire bound to the L key, as the controls screen lets the player do.
+        /// </summary>
+        static void FiringWith(string WeaponID, int Ammo, Action<CScene, CWeaponEntry> Steps)
         {
             CScene Scene = EnterFirstRoom();
-            CWeaponEntry Shotgun = Globals.WeaponDatabase.FindWeaponEntry("Shotgun");
-            Globals.PlayerState.UnlockWeapon("Shotgun");
-            Globals.PlayerState.AddItem(Shotgun.AmmoItemEntryID, 10, false);
-            Globals.PlayerControllerBehavior.SetEquippedWeapon("Shotgun");
-            Globals.PlayerState.GetStat(EStat.ShotgunBonusPellets).BaseValue = 2;
-            Globals.PlayerState.GetStat(EStat.SpreadReduction).BaseValue = 0.5f;
-
-            // Fire is bound to a key, as the controls screen lets the player do.
+            CWeaponEntry Weapon = Globals.WeaponDatabase.FindWeaponEntry(WeaponID);
+            Globals.PlayerState.UnlockWeapon(WeaponID);
+            Globals.PlayerState.AddItem(Weapon.AmmoItemEntryID, Ammo, false);
+            Globals.PlayerControllerBehavior.SetEquippedWeapon(WeaponID);
             Globals.ControlManager.MapControlToInput(5, Buttons.None, Keys.L, MouseButtons.None);
             try
             {
-                InPlay(() =>
-                {
-                    Frame(Keys.L);
-                    List<BEProjectile> Pellets = NewPlayerShots(Scene);
-                    Assert.Equal(Shotgun.ProjectilesPerShotCount + 2, Pellets.Count);
-                    Assert.Equal(9, Globals.PlayerState.GetItemCount(Shotgun.AmmoItemEntryID));
-
-                    // Each pellet leaves up to half the spread off the aim, and they do not all fly alike.
-                    Vector2 Aim = Globals.PlayerControllerBehavior.EquippedWeapon.Direction;
-                    List<float> Angles = new List<float>();
-                    foreach (BEProjectile Pellet in Pellets)
-                    {
-                        Vector2 Heading = Pellet.GameObject.Velocity;
-                        float Angle = (float)Math.Atan2(Aim.X * Heading.Y - Aim.Y * Heading.X, Vector2.Dot(Aim, Heading));
-                        Assert.True(Math.Abs(Angle) <= Shotgun.AccuracyHalfAngle * 0.5f * Math.PI / 180 + 0.0001, "pellet " + Angle);
-                        Angles.Add(Angle);
-                    }
-                    Assert.Contains(Angles, Angle => Angle != Angles[0]);
-
-                    foreach (BEProjectile Pellet in Pellets) Pellet.GameObject.Active = false;
-                    Frame();
-                });
+                InPlay(() => Steps(Scene, Weapon));
             }
             finally
             {
@@ -570,43 +548,58 @@ namespace Wellalor.Tests
         }
 
         [Fact]
+        public void ShotgunShotSpendsOneShellForItsPelletsAndBonusPelletsWithinItsReducedSpread()
+        {
+            FiringWith("Shotgun", 10, (Scene, Shotgun) =>
+            {
+                Globals.PlayerState.GetStat(EStat.ShotgunBonusPellets).BaseValue = 2;
+                Globals.PlayerState.GetStat(EStat.SpreadReduction).BaseValue = 0.5f;
+
+                Frame(Keys.L);
+                List<BEProjectile> Pellets = NewPlayerShots(Scene);
+                Assert.Equal(Shotgun.ProjectilesPerShotCount + 2, Pellets.Count);
+                Assert.Equal(9, Globals.PlayerState.GetItemCount(Shotgun.AmmoItemEntryID));
+
+                // Each pellet leaves up to half the spread off the aim, and they do not all fly alike.
+                Vector2 Aim = Globals.PlayerControllerBehavior.EquippedWeapon.Direction;
+                List<float> Angles = new List<float>();
+                foreach (BEProjectile Pellet in Pellets)
+                {
+                    Vector2 Heading = Pellet.GameObject.Velocity;
+                    float Angle = (float)Math.Atan2(Aim.X * Heading.Y - Aim.Y * Heading.X, Vector2.Dot(Aim, Heading));
+                    Assert.True(Math.Abs(Angle) <= Shotgun.AccuracyHalfAngle * 0.5f * Math.PI / 180 + 0.0001, "pellet " + Angle);
+                    Angles.Add(Angle);
+                }
+                Assert.Contains(Angles, Angle => Angle != Angles[0]);
+
+                foreach (BEProjectile Pellet in Pellets) Pellet.GameObject.Active = false;
+                Frame();
+            });
+        }
+
+        [Fact]
         public void LaserBeamDamagesTheFirstEnemyOnItsLineAndNotOneBehindItOrOneOffIt()
         {
-            CScene Scene = EnterFirstRoom();
-            CWeaponEntry Laser = Globals.WeaponDatabase.FindWeaponEntry("LaserBeam");
-            Globals.PlayerState.UnlockWeapon("LaserBeam");
-            Globals.PlayerState.AddItem(Laser.AmmoItemEntryID, 50, false);
-            Globals.PlayerControllerBehavior.SetEquippedWeapon("LaserBeam");
-
-            Globals.ControlManager.MapControlToInput(5, Buttons.None, Keys.L, MouseButtons.None);
-            try
+            FiringWith("LaserBeam", 50, (Scene, Laser) =>
             {
-                InPlay(() =>
-                {
-                    Frame();
-                    Vector2 Origin = Globals.PlayerControllerBehavior.EquippedWeapon.Location;
-                    Vector2 Aim = Globals.PlayerControllerBehavior.EquippedWeapon.Direction;
-                    Vector2 Side = new Vector2(Aim.Y, -Aim.X);
-                    BEEnemyController OnLine = PlaceStandingGrunt(Scene, Origin + Aim * 400);
-                    BEEnemyController Behind = PlaceStandingGrunt(Scene, Origin + Aim * 700);
-                    BEEnemyController OffLine = PlaceStandingGrunt(Scene, Origin + Aim * 400 + Side * 300);
-                    Frame();
+                Frame();
+                Vector2 Origin = Globals.PlayerControllerBehavior.EquippedWeapon.Location;
+                Vector2 Aim = Globals.PlayerControllerBehavior.EquippedWeapon.Direction;
+                Vector2 Side = new Vector2(Aim.Y, -Aim.X);
+                BEEnemyController OnLine = PlaceStandingGrunt(Scene, Origin + Aim * 400);
+                BEEnemyController Behind = PlaceStandingGrunt(Scene, Origin + Aim * 700);
+                BEEnemyController OffLine = PlaceStandingGrunt(Scene, Origin + Aim * 400 + Side * 300);
+                Frame();
 
-                    // With the shipped one laser contact, the beam stops at the first enemy it meets.
-                    for (int i = 0; i < 20; i++) Frame(Keys.L);
-                    Assert.True(OnLine.CurrentHealth < OnLine.StartingHealth);
-                    Assert.Equal(Behind.StartingHealth, Behind.CurrentHealth);
-                    Assert.Equal(OffLine.StartingHealth, OffLine.CurrentHealth);
+                // With the shipped one laser contact, the beam stops at the first enemy it meets.
+                for (int i = 0; i < 20; i++) Frame(Keys.L);
+                Assert.True(OnLine.CurrentHealth < OnLine.StartingHealth);
+                Assert.Equal(Behind.StartingHealth, Behind.CurrentHealth);
+                Assert.Equal(OffLine.StartingHealth, OffLine.CurrentHealth);
 
-                    OnLine.GameObject.Active = Behind.GameObject.Active = OffLine.GameObject.Active = false;
-                    Frame();
-                });
-            }
-            finally
-            {
-                Globals.ControlManager.MapControlToInput(5, Buttons.None, Keys.None, MouseButtons.Left);
-                Globals.PlayerState.New();
-            }
+                OnLine.GameObject.Active = Behind.GameObject.Active = OffLine.GameObject.Active = false;
+                Frame();
+            });
         }
 
         /// <summary>
