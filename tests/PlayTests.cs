@@ -666,5 +666,69 @@ namespace Wellalor.Tests
             });
             Globals.PlayerState.New();
         }
+
+        [Fact]
+        public void GrenadeThrowTakesOneGrenadePlusOneForEachEnabledModAndWaitsForThatMany()
+        {
+            EnterFirstRoom();
+            Globals.PlayerState.UnlockGrenadeMod("StunGrenade");
+            Globals.PlayerState.UnlockGrenadeMod("ClusterGrenade");
+            Globals.PlayerState.AddItem("Grenade", 5, false);
+
+            InPlay(() =>
+            {
+                // Primed while held, thrown on release: with two mods enabled a throw takes three.
+                Press(Keys.F);
+                Assert.Equal(2, Globals.PlayerState.GetItemCount("Grenade"));
+
+                // Two are fewer than three, so nothing is thrown.
+                Press(Keys.F);
+                Assert.Equal(2, Globals.PlayerState.GetItemCount("Grenade"));
+            });
+            Globals.PlayerState.New();
+        }
+
+        [Fact]
+        public void StunGrenadeStunsTheEnemyItsBlastReachesForTwoSecondsAndShowsTheStunEntrysExplosion()
+        {
+            // An explosion prefab told apart by its colour, named by the stun entry for this test.
+            CGameObject Blast = new CGameObject(null);
+            Blast.ColorOverride = Color.Orchid;
+            using (Stream StreamOut = File.Create(Path.Combine(DataFolder("Prefabs", "PlayTests"), "stunblast.prefab")))
+                Blast.Save(StreamOut);
+            CGrenadeModEntry Stun = Globals.GrenadeModDatabase.FindGrenadeModEntry("StunGrenade");
+            string ExplosionSource = Stun.ExplosionSource;
+            Stun.ExplosionSource = "PlayTests/StunBlast";
+            try
+            {
+                CScene Scene = EnterFirstRoom();
+                Globals.PlayerState.UnlockGrenadeMod("StunGrenade");
+                Globals.PlayerState.AddItem("Grenade", 2, false);
+
+                BEEnemyController Controller = PlaceStandingGrunt(Scene, Globals.PlayerGameObject.CenterWorld + new Vector2(150, 0));
+                FieldInfo Stunned = typeof(BEEnemyController).GetField("_IsStunned", BindingFlags.NonPublic | BindingFlags.Instance);
+
+                InPlay(() =>
+                {
+                    // A tap drops the grenade by the player's feet; it goes off when its fuse runs out.
+                    Press(Keys.F);
+                    for (int i = 0; i < 90 && !(bool)Stunned.GetValue(Controller); i++) Frame();
+                    Assert.True((bool)Stunned.GetValue(Controller));
+
+                    // A plain grenade stuns for 150 ms, a stun grenade for 2000.
+                    for (int i = 0; i < 100; i++) Frame();
+                    Assert.True((bool)Stunned.GetValue(Controller));
+                    Assert.Contains(Scene.GameObjectList, G => G.ColorOverride == Color.Orchid);
+                    for (int i = 0; i < 30; i++) Frame();
+                    Assert.False((bool)Stunned.GetValue(Controller));
+                });
+                Controller.GameObject.Active = false;
+            }
+            finally
+            {
+                Stun.ExplosionSource = ExplosionSource;
+                Globals.PlayerState.New();
+            }
+        }
     }
 }

@@ -299,7 +299,7 @@ namespace Wellalor.Game.Behavior
                 if (VortexGrenade)
                     source = Globals.GrenadeModDatabase.FindGrenadeModEntry("VortexGrenade").ExplosionSource;
                 else if (StunGrenade)
-                    source = Globals.GrenadeModDatabase.FindGrenadeModEntry("ClusterGrenade").ExplosionSource;
+                    source = Globals.GrenadeModDatabase.FindGrenadeModEntry("StunGrenade").ExplosionSource;
 
                 // An empty source falls back to the default small explosion. If the mod entry's
                 // source is null, no particle is spawned.
