@@ -21,8 +21,8 @@ namespace Wellalor.Tests
 
         /// <summary>
         /// A fresh player in the first room, loaded by the play state's scene as a room change
-        /// does. The shipped data has no enemy or enemy weapon, so they are added to the loaded
-        /// databases.
+        /// does. The tests' enemy and its weapon are entries of their own, added to the loaded
+        /// databases, so what the tests check does not move with the shipped Grunt's values.
         /// </summary>
         static CScene EnterFirstRoom()
         {
