@@ -631,6 +631,35 @@ namespace Wellalor.Tests
             Globals.PlayerState.New();
         }
 
+        [Fact]
+        public void JumpPressedInTheAirAfterAWallJumpLiftsThePlayerWithWallJumpAndDoubleJumpUnlocked()
+        {
+            CScene Scene = EnterFirstRoom();
+            CGameObject Player = Globals.PlayerGameObject;
+            BECharacter Character = Globals.PlayerControllerBehavior.CharacterBehavior;
+            Globals.PlayerState.UnlockSkill("WallJump");
+            Globals.PlayerState.UnlockSkill("DoubleJump");
+            // The room's left edge counts as a wall.
+            Player.Location += new Vector2(Scene.LevelSize.Left - Player.CollisionBoxWorld.Left, 0);
+
+            InPlay(() =>
+            {
+                for (int i = 0; i < 60; i++) Frame();
+                Frame(Keys.Space);
+                for (int i = 0; i < 6; i++) Frame();
+                Assert.True(Character.OnWallLeft);
+                Frame(Keys.Space);
+                Assert.True(Player.Velocity.X > 0);
+
+                for (int i = 0; i < 6; i++) Frame();
+                Assert.False(Character.OnWallLeft || Character.OnGround);
+                float Before = Player.Velocity.Y;
+                Frame(Keys.Space);
+                Assert.True(Player.Velocity.Y < Before);
+            });
+            Globals.PlayerState.New();
+        }
+
         /// <summary>
         /// Taps the skill key and lets a third of a second pass: how far the player went along X.
         /// </summary>
@@ -684,6 +713,35 @@ namespace Wellalor.Tests
                 // Two are fewer than three, so nothing is thrown.
                 Press(Keys.F);
                 Assert.Equal(2, Globals.PlayerState.GetItemCount("Grenade"));
+            });
+            Globals.PlayerState.New();
+        }
+
+        [Fact]
+        public void GrenadeBlastAndItsExplosionEffectAreGoneFromTheSceneOnceTheirTimeIsOver()
+        {
+            CScene Scene = EnterFirstRoom();
+            Globals.PlayerState.AddItem("Grenade", 1, false);
+
+            InPlay(() =>
+            {
+                // The frame the fuse runs out spawns the blast and its explosion effect.
+                Press(Keys.F);
+                List<CGameObject> Spawned = new List<CGameObject>();
+                for (int i = 0; i < 90 && !Spawned.Exists(G => G.FindBehavior(BEExplosion.TypeCode) != null); i++)
+                {
+                    Frame();
+                    Spawned = new List<CGameObject>(Scene.AddGameObjectList);
+                }
+                CGameObject Blast = Spawned.Find(G => G.FindBehavior(BEExplosion.TypeCode) != null);
+                CGameObject Effect = Spawned.Find(G => G.FindBehavior(BEParticle.TypeCode) != null);
+                Assert.NotNull(Blast);
+                Assert.NotNull(Effect);
+
+                // The shipped effect is over in half a second.
+                for (int i = 0; i < 60; i++) Frame();
+                Assert.DoesNotContain(Blast, Scene.GameObjectList);
+                Assert.DoesNotContain(Effect, Scene.GameObjectList);
             });
             Globals.PlayerState.New();
         }

@@ -97,10 +97,9 @@ namespace Wellalor.Game.Behavior
                     ((GameObject.Scene.Camera.GameObject.LocationWorld.X - GameObject.LocationWorld.X) * _ParallaxScaleX),
                     ((GameObject.Scene.Camera.GameObject.LocationWorld.Y - GameObject.LocationWorld.Y) * _ParallaxScaleY));
                 _Particle.Update(_GameObject.LocationWorld + parallax, (float)gameTime.ElapsedGameTime.TotalSeconds, (float)gameTime.TotalGameTime.TotalSeconds);
-                // Deactivation needs the particle's own KillGameObjectWhenDone, OneShot and a
-                // finished effect; the behavior's KillGameObjectWhenDone is saved but not checked
-                // here.
-                if (_Particle.KillGameObjectWhenDone && _Particle.OneShot && _Particle.GetIsDone()) _GameObject.Active = false;
+                // A finished OneShot effect deactivates its object when either the particle's or
+                // the behavior's KillGameObjectWhenDone is set.
+                if ((_Particle.KillGameObjectWhenDone || _KillGameObjectWhenDone) && _Particle.OneShot && _Particle.GetIsDone()) _GameObject.Active = false;
             }
         }
         public override void UpdateEditMode() 

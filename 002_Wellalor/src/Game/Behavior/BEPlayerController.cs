@@ -1382,9 +1382,9 @@ namespace Wellalor.Game.Behavior
                                  (new Vector2(_GameObject.CollisionBoxWorld.Center.X,
                                               _GameObject.CollisionBoxWorld.Bottom)));
                             }
-                            // A wall jump resets the jump count, so a double jump is still
+                            // A wall jump counts as the first jump, so a double jump is still
                             // available afterwards.
-                            _JumpCount = 0;
+                            _JumpCount = 1;
                         }
                         else if (wallJumpOn && _CharacterBehavior.OnWallRight)
                         {
@@ -1416,7 +1416,7 @@ namespace Wellalor.Game.Behavior
                                  (new Vector2(_GameObject.CollisionBoxWorld.Center.X,
                                               _GameObject.CollisionBoxWorld.Bottom)));
                             }
-                            _JumpCount = 0;
+                            _JumpCount = 1;
                         }
                         else if (doubleJumpOn && _JumpCount > 0 && _JumpCount < _JumpCountMax)
                         {

@@ -904,10 +904,11 @@ namespace Wellalor.Interface.Hacking
 
             spriteBatch.End();
 
-            // Drawn in its own batch with back-to-front sorting, over the minigame.
+            // Drawn in its own batch over the minigame, in the order it draws: frame, selector,
+            // then text.
             if (_ConsoleMenu != null)
             {
-                spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
                 _ConsoleMenu.Draw(spriteBatch);
                 spriteBatch.End();
             }
