@@ -140,6 +140,37 @@ namespace Wellalor.Tests
             }
         }
 
+        [Fact]
+        public void PlayTestLaunchOfTheLabDrawsItsSceneWhateverDepthTheWindowHolds()
+        {
+            IGameState Previous = StartPlayTest("rooms\\upgrade_lab.room");
+            try
+            {
+                // The back buffer is left at depth 0, as a new window may hold it (every LessEqual
+                // test fails there), and in a colour that is not the scene's. It is drawn, not
+                // cleared: once DesktopGL clears to a depth other than 1, its later clears go wrong.
+                GraphicsDevice Device = _Engine.Game.GraphicsDevice;
+                int Width = Device.PresentationParameters.BackBufferWidth, Height = Device.PresentationParameters.BackBufferHeight;
+                Texture2D Pixel = new Texture2D(Device, 1, 1);
+                Pixel.SetData(new[] { Color.Magenta });
+                SpriteBatch SpriteBatch = new SpriteBatch(Device);
+                SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, null, new DepthStencilState { DepthBufferFunction = CompareFunction.Always }, null);
+                SpriteBatch.Draw(Pixel, new Rectangle(0, 0, Width, Height), null, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0);
+                SpriteBatch.End();
+
+                // One frame of the game, as Game1 runs it.
+                Globals.StateManager.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60.0)));
+                Globals.StateManager.Draw(SpriteBatch);
+                Color[] Screen = new Color[Width * Height];
+                Device.GetBackBufferData(Screen);
+                Assert.Equal(new Color(28, 32, 44), Screen[Screen.Length / 2 + Width / 2]);
+            }
+            finally
+            {
+                Globals.StateManager.State = Previous;
+            }
+        }
+
         /// <summary>
         /// Pause, move the objectives tab's selection, assign, close and let the pause fade out.
         /// </summary>

@@ -1243,6 +1243,8 @@ namespace Wellalor.Graphics
                 // skipping lights, refraction, masks, the HUD list and post-processing.
                 _SceneEffect.Parameters["AmbientLight"].SetValue(new Vector3(1, 1, 1));
                 _GraphicsDevice.SetRenderTarget(null);
+                // The back buffer keeps its depth between frames, so it is cleared for the depth test.
+                _GraphicsDevice.Clear(ClearOptions.DepthBuffer, Color.Black, 1, 0);
                 _GraphicsDevice.DepthStencilState = _DepthStencilState_LessEqual;
                 _DrawDrawList(_DrawCallList, true, true, true, false);
 
