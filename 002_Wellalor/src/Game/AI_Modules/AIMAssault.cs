@@ -370,8 +370,8 @@ namespace Wellalor.Game.AI_Modules
 			if (tController.LeftFacing)
 			{
 				tController.PlayAnimation("IdleL", 0);
-				tController.CollisionBoxes[1].Width -= (int)_OriginalCollisionWidth.Y;
-				tController.CollisionBoxes[1].X += (int)_OriginalCollisionWidth.X;
+				tController.CollisionBoxes[1].Width -= (int)_StrikeReach;
+				tController.CollisionBoxes[1].X += (int)_StrikeReach;
 				// The box is restored from the stored X and Width, which undoes the StrikeReach
 				// extension.
 				tController.GameObject.CollisionBox.X = (int)_OriginalCollisionWidth.X;
@@ -380,8 +380,7 @@ namespace Wellalor.Game.AI_Modules
 			else
 			{
 				tController.PlayAnimation("IdleR", 0);
-				tController.CollisionBoxes[1].Width -= (int)_OriginalCollisionWidth.Y;
-				tController.CollisionBoxes[1].X += (int)_OriginalCollisionWidth.X;
+				tController.CollisionBoxes[1].Width -= (int)_StrikeReach;
 				tController.GameObject.CollisionBox.X = (int)_OriginalCollisionWidth.X;
 				tController.GameObject.CollisionBox.Width = (int)_OriginalCollisionWidth.Y;
 			}
