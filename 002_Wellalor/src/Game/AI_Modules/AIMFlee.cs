@@ -139,9 +139,9 @@ namespace Wellalor.Game.AI_Modules
         {
             string tCurAnimID = tController.CharacterBehavior.GetCurrentlyPlayingAnimationID();
 
-            // Run animations are not restarted each frame, so a run already playing in the wrong
-            // direction is left alone and facing is not updated.
-            if (tCurAnimID != "RunL" && tCurAnimID != "RunR") //if it is running, skip, otherwise change the animation
+            // Run animations are not restarted each frame; a run already playing in the wrong
+            // direction is switched and facing is updated.
+            if (tCurAnimID != (LeftFacing ? "RunL" : "RunR")) //if it is running this way, skip, otherwise change the animation
             {
                 if (LeftFacing)
                 {
