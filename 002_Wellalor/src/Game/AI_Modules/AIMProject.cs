@@ -93,11 +93,11 @@ internal class AIMProject : IAIModule
         {
             if (tController.IsAssaulting)
             {
-                // Direction is taken from the sign of origin plus distance X, so the part stops
-                // once it passes the extended X position; when that sum is exactly zero it never
+                // Direction is taken from the sign of distance X, so the part stops
+                // once it passes the extended X position; when that distance is exactly zero it never
                 // moves.
-                if ((_Origin.X + _ExtendDistance.X < 0 && _Extender.Location.X > _Origin.X + _ExtendDistance.X)
-                || (_Origin.X + _ExtendDistance.X > 0 && _Extender.Location.X < _Origin.X + _ExtendDistance.X))
+                if ((_ExtendDistance.X < 0 && _Extender.Location.X > _Origin.X + _ExtendDistance.X)
+                || (_ExtendDistance.X > 0 && _Extender.Location.X < _Origin.X + _ExtendDistance.X))
                 {
                     // Step scales with frame time: rate 500 and a 16 ms frame move 16/500 of
                     // ExtendDistance per frame. A rate of zero gives an infinite step.
@@ -106,8 +106,8 @@ internal class AIMProject : IAIModule
             }
             else
             {
-                if ((_Origin.X + _ExtendDistance.X < 0 && _Extender.Location.X < _Origin.X)
-                    || (_Origin.X + _ExtendDistance.X > 0 && _Extender.Location.X > _Origin.X))
+                if ((_ExtendDistance.X < 0 && _Extender.Location.X < _Origin.X)
+                    || (_ExtendDistance.X > 0 && _Extender.Location.X > _Origin.X))
                 {
                     // Retraction also divides by ExtendRate; RetractRate is only saved and loaded.
                     _Extender.Location -= _ExtendDistance * (gameTime.ElapsedGameTime.Milliseconds / _ExtendRate);
