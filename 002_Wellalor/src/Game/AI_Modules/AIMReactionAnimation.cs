@@ -30,8 +30,9 @@ namespace Wellalor.Game.AI_Modules
 
         public override void Save(Data.CPropertyStream PropertyStream)
         {
-            // Unlike the other modules, no Save_Done marker is written after the single property.
+            // As in the other modules, a Save_Done marker is written after the single property.
             PropertyStream.Save_String("AnimationName", _AnimationName);
+            PropertyStream.Save_Done();
         }
 
         public override void Load(Data.CPropertyStream PropertyStream)
