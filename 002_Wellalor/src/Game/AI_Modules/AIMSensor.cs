@@ -210,7 +210,7 @@ namespace Wellalor.Game.AI_Modules
 
                                         // The candidate wins when its cloak-scaled distance is no
                                         // larger; ties go to the one scanned later in the list.
-                                        if (vector1SumLen * cloakFactor1 <= vector2SumLen * cloakFactor2)
+                                        if (vector1SumLen / cloakFactor1 <= vector2SumLen / cloakFactor2)
                                         {
                                             this._CurrentTargetObj = charB1.GameObject;
                                         }
@@ -265,9 +265,8 @@ namespace Wellalor.Game.AI_Modules
             {
                 this._AlertTimer += gameTime.ElapsedGameTime.TotalMilliseconds;
 
-                // With the timer counting up from 0, this holds as soon as the first frame passes,
-                // so a turret's alert state normally lasts a single frame.
-                if (this._AlertTimeLimit >= this._AlertTimer) 
+                // With the timer counting up, this holds once the alert limit has been reached.
+                if (this._AlertTimer >= this._AlertTimeLimit) 
                 {
                     this._Alerted = false;
                 }
@@ -330,7 +329,7 @@ namespace Wellalor.Game.AI_Modules
 
                                         if (plyrControl2 != null) cloakFactor2 = 1 - plyrControl2.CloakFactor;
 
-                                        if (vector1SumLen * cloakFactor1 <= vector2SumLen * cloakFactor2)
+                                        if (vector1SumLen / cloakFactor1 <= vector2SumLen / cloakFactor2)
                                         {
                                             this._CurrentTargetObj = charB1.GameObject;
                                         }
@@ -435,7 +434,7 @@ namespace Wellalor.Game.AI_Modules
 
                                     if (plyrControl2 != null) cloakFactor2 = 1 - plyrControl2.CloakFactor;
 
-                                    if (vector1SumLen * cloakFactor1 <= vector2SumLen * cloakFactor2)
+                                    if (vector1SumLen / cloakFactor1 <= vector2SumLen / cloakFactor2)
                                     {
                                         this._CurrentTargetObj = charB1.GameObject;
                                     }
