@@ -110,6 +110,8 @@ namespace Wellalor.Game.AI_Modules
             activeType = false;
             // Fewer than 5 rows are raised to 5 to suit the cell generation.
             if (RowsOfCells < 5) RowsOfCells = 5;
+            _NumOfCells = RowsOfCells;
+            _ShieldSize = RadiusOfShield;
             _ShieldRenderable = new FXShield(RowsOfCells, RadiusOfShield);
             _ShieldRenderable.Texture = Globals.ResourceManager.LoadTexture2D("Textures/ShieldCell");
             _ShieldRenderable.Color = Color.Cyan;
@@ -171,12 +173,17 @@ namespace Wellalor.Game.AI_Modules
                         }
                     }
                 }
-                // Any shot by the bot or by a child turret leaves the duration untouched, so it is
+                // Any shot by the bot or by a child turret drains the duration, and it is
                 // refreshed only on frames with no shooting at all.
                 if (NoShootCheck)
                 {
                     //just keep it activated.
                     _ShieldDurationCurrent = _ShieldDuration; //Full activation = 1 second left of activation.
+                }
+                else
+                {
+                    _ShieldDurationCurrent = MathHelper.Saturate(_ShieldDurationCurrent -
+                        (float)(Globals.TimeManager.ElapsedGameTime.TotalSeconds));
                 }
             }
             else
