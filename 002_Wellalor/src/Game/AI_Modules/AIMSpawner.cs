@@ -194,8 +194,8 @@ namespace Wellalor.Game.AI_Modules
                 {
                     if (tController.SensorModule.CurrentTarget != null)
                     {
-                        if (tController.LeftFacing == true && tController.SensorModule.CurrentTarget.LocationWorld.X <= tController.GameObject.LocationWorld.X) { return; }
-                        else if (tController.LeftFacing == false && tController.SensorModule.CurrentTarget.LocationWorld.X >= tController.GameObject.LocationWorld.X) { return; }
+                        if (tController.LeftFacing == true && tController.SensorModule.CurrentTarget.LocationWorld.X >= tController.GameObject.LocationWorld.X) { return; }
+                        else if (tController.LeftFacing == false && tController.SensorModule.CurrentTarget.LocationWorld.X <= tController.GameObject.LocationWorld.X) { return; }
                     }
                     else { return; }
                 }
@@ -248,7 +248,7 @@ namespace Wellalor.Game.AI_Modules
                         _SpawnTimeCounter = 0;
                         // Reaching the limit closes the cycle. The list stays full, which stops
                         // spawning until the else branch below clears it.
-                        if (_ObjList.Count >= SpawnLimit)
+                        if (SpawnLimit >= 0 && _ObjList.Count >= SpawnLimit)
                         {
                             _SpawnCycleCount++;
                             if (_ObjList.Count >= _SpawnLimit && _AnimOnEnd == true && _EndCalled == false)
