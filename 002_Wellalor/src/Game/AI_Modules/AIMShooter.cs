@@ -691,8 +691,7 @@ namespace Wellalor.Game.AI_Modules
             else
             {
 
-                // Aims above the target to allow for the drop. The vector is not unit length,
-                // because it is divided by the squared distance.
+                // Aims above the target to allow for the drop, scaled to unit length.
                 float distance, distanceY, distanceSq, rayX, rayY, arc;
                 distance = Math.Abs(locationDelta.X);
 
@@ -706,8 +705,8 @@ namespace Wellalor.Game.AI_Modules
 
                 arc = Math.Abs(distanceY);
 
-                rayX = distance / distanceSq;
-                rayY = arc / distanceSq;
+                rayX = distance / (float)Math.Sqrt(distanceSq);
+                rayY = arc / (float)Math.Sqrt(distanceSq);
 
                 rtnVector.X = rayX;
                 rtnVector.Y = rayY;

@@ -313,7 +313,7 @@ namespace Wellalor.Game.AI_Modules
                 float xDist;
                 float timeCalc;
                 float yPos;
-                float distCalc; //Horizontal * Horizontal + Vertical * Vertical
+                float distCalc; //sqrt(Horizontal * Horizontal + Vertical * Vertical)
                 float normX;
                 float normY;
                 //Flightpath normalization using the technique above to make a nice triangle
@@ -328,7 +328,7 @@ namespace Wellalor.Game.AI_Modules
                 yPos = diffVec.Y - timeCalc * 15f;
 
                 //use above to get the distance of the vector
-                distCalc = xDist * xDist + yPos * yPos;
+                distCalc = (float)Math.Sqrt(xDist * xDist + yPos * yPos);
 
                 //Normalize using the formula from above
                 normX = Math.Abs(xDist) / distCalc;
