@@ -43,10 +43,10 @@ namespace Wellalor.Game.Behavior
         private float _RotationRadians = 0f;
         public float Rotation
         {
-            // This setter and getter convert in the opposite direction to what the field name
-            // suggests; RotationRadians reads and writes the field directly.
-            set { _RotationRadians = value * MathHelper.RadiansToDegrees; }
-            get { return _RotationRadians * MathHelper.DegreesToRadians; }
+            // This setter and getter work in degrees and convert to and from the radians field;
+            // RotationRadians reads and writes the field directly.
+            set { _RotationRadians = value * MathHelper.DegreesToRadians; }
+            get { return _RotationRadians * MathHelper.RadiansToDegrees; }
         }
         [System.ComponentModel.Browsable(false)]
         public float RotationRadians
