@@ -145,7 +145,7 @@ namespace Wellalor.Game.Behavior
 
                     // Clamping the timer to the duration above makes the final frame use t = 1,
                     // giving zero offset.
-                    float normalizedTime = _ShakeTimer / _ShakeDuration;
+                    float normalizedTime = (_ShakeDuration > 0f) ? _ShakeTimer / _ShakeDuration : 1f;
                     // Zero at the end
                     float damper = _ShakeMagnitude * (1f - normalizedTime * normalizedTime);
 
