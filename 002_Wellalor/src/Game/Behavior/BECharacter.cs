@@ -662,7 +662,7 @@ namespace Wellalor.Game.Behavior
                 _GameObject.Velocity = Vector2.Zero;
             }
             // Apply Forces
-            if (_GravityEnabled)
+            if (GravityEnabled)
             {
                 _GameObject.Velocity.Y += _GameObject.Scene.LevelGravity;
                 if (_GameObject.Velocity.Y > _TerminalVelocity)
