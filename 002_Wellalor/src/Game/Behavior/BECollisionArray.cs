@@ -71,7 +71,8 @@ namespace Wellalor.Game.Behavior
                         // The asserts run only in debug builds. In release the list is read as
                         // written, with each value taken as X, Y, Width, Height to match the order
                         // Save uses.
-                        System.Diagnostics.Debug.Assert(PropertyStream.Load());
+                        bool loaded = PropertyStream.Load();
+                        System.Diagnostics.Debug.Assert(loaded);
                         System.Diagnostics.Debug.Assert(PropertyStream.GetPropertyType() == PropertyType.SInt32x4);
                         collisionBoxes[i] = new Rectangle(PropertyStream.Value_SInt32x4.X, PropertyStream.Value_SInt32x4.Y, PropertyStream.Value_SInt32x4.Z, PropertyStream.Value_SInt32x4.W);
                     }
