@@ -142,8 +142,11 @@ namespace Wellalor.Game.Behavior
 				}
 			}
 
-			// Damage is applied every frame to every overlapping character, regardless of
-			// _OnOrOff; the on/off state set above is not consulted here.
+			// Damage is applied every frame while the hazard is on, to every overlapping
+			// character.
+			if (!_OnOrOff)
+				return;
+
 			List<CGameObject> CollidingObjects = new List<CGameObject>();
 			_GameObject.Scene.PhysicsGatherGameObjects(_GameObject.CollisionBoxWorld, CollidingObjects);
 
