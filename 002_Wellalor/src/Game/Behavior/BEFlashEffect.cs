@@ -54,6 +54,7 @@ namespace Wellalor.Game.Behavior
 		public override void Start()
 		{
 			_tTotal = 0f;
+			_t = 0f;
 			if (_StaticSpriteBehavior != null)
 			{
 				// Each flash gets a random rotation. Centring the origin lets the flash spin about
