@@ -159,10 +159,13 @@ namespace Wellalor.Game.Behavior
                             double d = (enemyObj.CenterWorld.X - _GameObject.CenterWorld.X) * (enemyObj.CenterWorld.X - _GameObject.CenterWorld.X) +
                                 (enemyObj.CenterWorld.Y - _GameObject.CenterWorld.Y) * (enemyObj.CenterWorld.Y - _GameObject.CenterWorld.Y);
                             d = Math.Sqrt(d);
-                            // The loop keeps going after a detonation, so several enemies in range
-                            // call ExplodeGrenade more than once in the same frame.
+                            // The loop stops after the first detonation, so ExplodeGrenade is
+                            // called at most once per frame.
                             if (d <= SenseRange)
+                            {
                                 ExplodeGrenade();
+                                break;
+                            }
                         }
                 }
                 else
@@ -363,14 +366,14 @@ namespace Wellalor.Game.Behavior
                     }
                 }
 
-                // Every enemy in the snapshot, not just those pulled, has its motion zeroed and
-                // gravity suspension cleared, so the vortex stun never lingers.
+                // Enemies that a vortex pulled, with their gravity suspended, have their motion
+                // zeroed and gravity suspension cleared, so the vortex stun never lingers.
                 foreach (CGameObject obj in enemyList)
                 {
-                    obj.Velocity = Vector2.Zero;
                     BEEnemyController controller = obj.FindBehavior(BEEnemyController.TypeCode) as BEEnemyController;
-                    if (controller != null)
+                    if (controller != null && controller.CharacterBehavior.GravitySuspended)
                     {
+                        obj.Velocity = Vector2.Zero;
                         controller.CharacterBehavior.GravitySuspended = false;
                         controller.MovementVector = Vector2.Zero;
                     }
