@@ -111,7 +111,7 @@ namespace Wellalor.Game.Behavior
 							{
 								// The shift is 1..Variance in either direction and never zero. For
 								// example, with Count 5 and Variance 2 the result is one of 3, 4,
-								// 6 or 7, and it can go to zero or below.
+								// 6 or 7, and the result is kept at 1 or more.
 								int V = Globals.Random.Next(1, _Variance + 1);
 
 								int R = Globals.Random.Next(0, 2);
@@ -124,6 +124,8 @@ namespace Wellalor.Game.Behavior
 								{
 									Count = Count + V;
 								}
+
+								Count = Math.Max(1, Count);
 							}
 
 							/// Lets add this entry to the Players inventory.
