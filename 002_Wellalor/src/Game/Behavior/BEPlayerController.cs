@@ -1020,9 +1020,9 @@ namespace Wellalor.Game.Behavior
                 }
             }
 
-            // Calls into _EquippedWeapon after the block above, so this relies on entry lookups
-            // succeeding. An unknown ID with no weapon equipped reaches this with null.
-            _EquippedWeapon.EvaluatePlayerSkillUnlocks();
+            // Calls into _EquippedWeapon after the block above. An unknown ID with no weapon
+            // equipped leaves it null, so the call is skipped then.
+            if (_EquippedWeapon != null) _EquippedWeapon.EvaluatePlayerSkillUnlocks();
             
             Globals.PlayerState.EquippedWeaponID = WeaponEntryID;
         }
@@ -2692,9 +2692,9 @@ namespace Wellalor.Game.Behavior
                     _EquippedWeapon.DamageBoost = _ExplosiveBoost > 0f ? 1.5f : 1.0f;
 
 
-            _BallisticBoost -= (float)gameTime.ElapsedGameTime.TotalSeconds;
-            _EnergyBoost    -= (float)gameTime.ElapsedGameTime.TotalSeconds;
-            _ExplosiveBoost -= (float)gameTime.ElapsedGameTime.TotalSeconds;
+            _BallisticBoost -= (float)gameTime.ElapsedGameTime.TotalMilliseconds;
+            _EnergyBoost    -= (float)gameTime.ElapsedGameTime.TotalMilliseconds;
+            _ExplosiveBoost -= (float)gameTime.ElapsedGameTime.TotalMilliseconds;
 
             if (_IronDogTimer > 0f)
             {
