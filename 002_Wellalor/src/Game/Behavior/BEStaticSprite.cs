@@ -121,10 +121,10 @@ namespace Wellalor.Game.Behavior
 			get { return _TileX; }
 			set 
 			{ 
-				// Tile counts are clamped to 1..1000; the setters need the texture already loaded,
-				// since its size is read here.
+				// Tile counts are clamped to 1..1000; the size is updated only once a texture is
+				// loaded, since its size is read here.
 				_TileX = MathHelper.Clamp( value, 1, 1000 ); 
-				GameObject.CollisionBox.Width = _Texture.Width * _TileX;
+				if( _Texture != null ) GameObject.CollisionBox.Width = _Texture.Width * _TileX;
 			}
 		}
 
@@ -136,7 +136,7 @@ namespace Wellalor.Game.Behavior
 			set
 			{ 
 				_TileY = MathHelper.Clamp( value, 1, 1000 ); 
-				GameObject.CollisionBox.Height = _Texture.Height * _TileY;
+				if( _Texture != null ) GameObject.CollisionBox.Height = _Texture.Height * _TileY;
 			}
 		}
 
