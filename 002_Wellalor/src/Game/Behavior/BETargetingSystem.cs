@@ -188,7 +188,7 @@ namespace Wellalor.Game.Behavior
                         // product clamped to 0..1. Because softAmount starts at 0, only a positive
                         // alignment can win. The best-aligned enemy takes the assist, and on a tie
                         // the first one found keeps it.
-                        float fraction = MathHelper.Saturate(Vector2.Dot(_AimVector, intersectPoint));
+                        float fraction = MathHelper.Saturate(Vector2.Dot(_AimVector, Vector2.Normalize(intersectPoint)));
                         if (fraction > softAmount)
                         {
                             softAmount = fraction;
