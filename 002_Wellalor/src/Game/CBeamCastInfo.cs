@@ -145,6 +145,7 @@ namespace Wellalor.Game
 
             BCIR.DamageUnit = new CDamageUnit(ReflectingCharacter, ReflectingCharacter.Team, ReflectingCharacter.AllyTeam, DamageUnit.Amount, DamageUnit.Type, DamageUnit.ArmorPenetrationPercent, StunTime);
             BCIR.RayPenetrationCount = RayPenetrationCount;
+            BCIR.StunTime = StunTime;
 
             return BCIR;
         }
