@@ -1977,12 +1977,14 @@ namespace Wellalor.Game
                 if(_Type == EType.Weapon)
                 {
                     _WeaponEntry = Globals.WeaponDatabase.FindWeaponEntry(_EntryID);
-                    this._Texture = Globals.ResourceManager.LoadTexture2D(_WeaponEntry.TextureSourceHUD);
+                    if(_WeaponEntry != null)
+                        this._Texture = Globals.ResourceManager.LoadTexture2D(_WeaponEntry.TextureSourceHUD);
                 }
                 else if(_Type == EType.Item)
                 {
                     _ItemEntry = Globals.ItemDatabase.FindItemEntry(_EntryID);
-                    this._Texture = Globals.ResourceManager.LoadTexture2D(_ItemEntry.IconSource);
+                    if(_ItemEntry != null)
+                        this._Texture = Globals.ResourceManager.LoadTexture2D(_ItemEntry.IconSource);
                 }
             }
         }
