@@ -602,6 +602,22 @@ namespace Wellalor.Tests
             });
         }
 
+        [Fact]
+        public void EnemyBlastHurtsThePlayerMostAtItsCentreAndLessTowardsItsEdge()
+        {
+            CScene Scene = EnterFirstRoom();
+            Globals.PlayerState.GetStat(EStat.ArmorStrength).BaseValue = 0;
+            Vector2 Centre = Globals.PlayerGameObject.CenterWorld;
+            float Health = Globals.PlayerState.Health;
+
+            // All of it at the centre, a quarter of it three quarters of the way out.
+            Scene.ProcessExplosion(new CDamageUnit(null, "Rebels", "Enemies", 40, EDamageType.Explosive, 0, 0), Centre, 200, null);
+            Assert.Equal(Health - 40, Globals.PlayerState.Health, 3);
+            Scene.ProcessExplosion(new CDamageUnit(null, "Rebels", "Enemies", 40, EDamageType.Explosive, 0, 0), Centre + new Vector2(150, 0), 200, null);
+            Assert.Equal(Health - 50, Globals.PlayerState.Health, 3);
+            Globals.PlayerState.New();
+        }
+
         /// <summary>
         /// Jumps from the ground, lets go, and presses jump again on the way up: true when that
         /// press sends the player upward faster than before it.

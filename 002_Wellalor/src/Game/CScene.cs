@@ -737,7 +737,9 @@ namespace Wellalor.Game
                 BEPolygonCollider PolygonCollider = sObject.FindBehavior(BEPolygonCollider.TypeCode) as BEPolygonCollider;
                 Vector2[] ContactPoints = PolygonCollider.ContactPoints;
 
-                if (PolygonalCollisionDetection(ContactPoints, sObject.Location, tObject.CollisionBoxWorld))
+                Rectangle OffsetBoxA = CollisionBoxA;
+                OffsetBoxA.Offset((int)CollisionBoxAOffset.X, (int)CollisionBoxAOffset.Y);
+                if (PolygonalCollisionDetection(ContactPoints, sObject.Location, OffsetBoxA))
 
                     return (true);
                 else
@@ -854,11 +856,11 @@ namespace Wellalor.Game
                                     if (AddToHitList)
                                     {
                                         float Distance = Vector2.Distance(Character.GameObject.CenterWorld, ExplosionLocation);
-                                        // The player's damage scales with distance divided by
-                                        // range, clamped to 0..1. Example: range 100 at distance
-                                        // 25 deals 25% of Amount, so a closer player takes less
-                                        // damage.
-                                        float DamageScale = MathHelper.Saturate(Distance / ExplosionRange);
+                                        // The player's damage scales with one minus distance
+                                        // divided by range, clamped to 0..1. Example: range 100 at
+                                        // distance 25 deals 75% of Amount, so a closer player
+                                        // takes more damage.
+                                        float DamageScale = 1.0f - MathHelper.Saturate(Distance / ExplosionRange);
                                         
                                         CDamageUnit DamageUnitToPush = new CDamageUnit(DamageUnit.Character, DamageUnit.Team, DamageUnit.AllyTeam, DamageUnit.Amount * DamageScale, DamageUnit.Type, DamageUnit.ArmorPenetrationPercent, DamageUnit.StunTime);
                                         Character.PlayerController.DoDamage(DamageUnitToPush);
@@ -2363,16 +2365,27 @@ namespace Wellalor.Game
                     #endregion
                     #region When Finished
                     // The new song starts only after the old one has faded fully to zero. The
-                    // current song then takes over the next song's fade duration.
+                    // current song then takes over the next song's volume and fade duration.
                     if (_SongVolume == 0)
                     {
                         _CurrentSong = _NextSong;
+                        _CurrentSongVolume = _NextSongVolume;
                         _CurrentSongFadeDuration = _NextSongFadeDuration;
                         _NextSong = null;
                         PlayState.CurrentSong = _CurrentSong;
-                        MediaPlayer.Play(Globals.ResourceManager.LoadSong(_CurrentSong));
+                        Song SongData = Globals.ResourceManager.LoadSong(_CurrentSong);
+                        if (SongData != null)
+                        {
+                            MediaPlayer.Play(SongData);
+                        }
                     }
                     #endregion
+                }
+                else if (PlayState != null)
+                {
+                    _CurrentSongVolume = _NextSongVolume;
+                    _CurrentSongFadeDuration = _NextSongFadeDuration;
+                    _NextSong = null;
                 }
             }
             #endregion
@@ -2897,9 +2910,8 @@ namespace Wellalor.Game
                 {
                     AnimatorGameObject.Update(Globals.TimeManager);
 
-                    // _Camera is dereferenced before the null check below. This branch assumes a
-                    // camera exists.
-                    CameraObjectFound |= AnimatorGameObject == _Camera.GameObject;
+                    // _Camera may be unset here, so a match only counts when a camera exists.
+                    CameraObjectFound |= _Camera != null && AnimatorGameObject == _Camera.GameObject;
                 }
                 #endregion
 
@@ -3310,10 +3322,10 @@ namespace Wellalor.Game
                         continue;
                     }
 
-                    // Only objects on the Default or Level layer are counted or written. Objects
-                    // on any other layer are always skipped.
-                    if ((GameObject.Layer == ELayer.Default && SaveGameObjectLayer) ||
-                        (GameObject.Layer == ELayer.Level && SaveLevelObjectLayer))
+                    // Objects on the Default or Level layer are counted only when that layer is
+                    // saved. Objects on any other layer are always counted and written.
+                    if (!((GameObject.Layer == ELayer.Default && !SaveGameObjectLayer) ||
+                        (GameObject.Layer == ELayer.Level && !SaveLevelObjectLayer)))
                     {
                         GameObjectCount++;
                     }
@@ -4050,8 +4062,9 @@ namespace Wellalor.Game
             float TX = 1;
             float TY = 1;
 
-            // Only a gap that is shrinking on an axis limits T. The result is the earliest contact
-            // fraction on either axis, clamped to 0..1. Boxes that already overlap return 1.
+            // Only a gap that is shrinking on an axis limits T, and only if the boxes overlap on
+            // the other axis at that fraction. The result is the earliest such contact fraction,
+            // clamped to 0..1. Boxes that already overlap return 1.
             if (B.Right < A.Left && Delta.X < 0)
             {
                 TX = (B.Right - A.Left) / Delta.X;
@@ -4059,6 +4072,10 @@ namespace Wellalor.Game
             else if (A.Right < B.Left && Delta.X > 0)
             {
                 TX = (B.Left - A.Right) / Delta.X;
+            }
+            if (TX < 1 && !(A.Top + Delta.Y * TX < B.Bottom && A.Bottom + Delta.Y * TX > B.Top))
+            {
+                TX = 1;
             }
 
             if (B.Bottom < A.Top && Delta.Y < 0)
@@ -4068,6 +4085,10 @@ namespace Wellalor.Game
             else if (A.Bottom < B.Top && Delta.Y > 0)
             {
                 TY = (B.Top - A.Bottom) / Delta.Y;
+            }
+            if (TY < 1 && !(A.Left + Delta.X * TY < B.Right && A.Right + Delta.X * TY > B.Left))
+            {
+                TY = 1;
             }
 
             return MathHelper.Saturate(MathHelper.Min(TX, TY));
