@@ -81,6 +81,7 @@ namespace Wellalor.Game.Database
         public void AutoSave()
         {
             if ( ! _EnableAutoSave ) return; // saving is temporarily disabled
+            if ( _ProjectFolder == null ) return; // no project folder, so no file to save to
             Stream streamOut = System.IO.File.Open( File, FileMode.Create, FileAccess.Write );
             Save( streamOut );
             streamOut.Close();
