@@ -64,7 +64,7 @@ namespace Wellalor.Game.Database
 		{
 			// The flag is false only while Load runs. This stops the deserializer's property
 			// assignments from each rewriting the file.
-			if (!_EnableAutoSave)
+			if (!_EnableAutoSave || _ProjectFolder == null)
 				return;
 			// FileMode.Create truncates an existing file, so the stream always holds exactly one
 			// full serialization of this object.
