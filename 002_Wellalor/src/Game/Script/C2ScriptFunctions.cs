@@ -295,7 +295,7 @@ namespace Wellalor.Game.Script
             // Sets the global brightness post processing.
             _FunctionDictionary["SetPostBrightness"] = SetPostBrightness;
 
-            // Sets the player's health to the amount provided.
+            // Sets the player's shield to the amount provided.
             _FunctionDictionary["SetPlayerShield"] = SetPlayerShield;
             
             // Refills the player's shield to max.
@@ -2976,7 +2976,7 @@ namespace Wellalor.Game.Script
         
         public static C2ScriptVariable SetPlayerShield(C2Script Caller, C2ScriptVariable Arguments)
         {
-            Globals.PlayerState.Health = Arguments.ValueList[0].GetValueFloat(Globals.PlayerState.Health);
+            Globals.PlayerControllerBehavior.ShieldHealth = Arguments.ValueList[0].GetValueFloat(Globals.PlayerControllerBehavior.ShieldHealth);
 
             // No return value.
             return null;
