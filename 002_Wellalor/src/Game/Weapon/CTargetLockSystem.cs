@@ -96,8 +96,8 @@ namespace Wellalor.Game.Weapon
                 }
                 else
                 {
-                    difference = (float)(2 * Math.PI - (direction - rotation));
-                    difference -= (float)Math.PI;
+                    difference = direction - rotation;
+                    difference += (difference > 0) ? -2 * (float)Math.PI : 2 * (float)Math.PI;
                 }
 
                 if (Math.Abs(difference) > rotationLimit)
