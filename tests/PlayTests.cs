@@ -603,6 +603,25 @@ namespace Wellalor.Tests
         }
 
         [Fact]
+        public void RocketLauncherFiresOnReleaseAndNotAgainUntilItHasReloaded()
+        {
+            FiringWith("RocketLauncher", 10, (Scene, Launcher) =>
+            {
+                // A tap fires one rocket; a second tap inside the reload fires none.
+                Press(Keys.L);
+                Press(Keys.L);
+                Assert.Equal(9, Globals.PlayerState.GetItemCount(Launcher.AmmoItemEntryID));
+
+                for (int i = 0; i < 60 * Launcher.ReloadTime; i++) Frame();
+                Press(Keys.L);
+                Assert.Equal(8, Globals.PlayerState.GetItemCount(Launcher.AmmoItemEntryID));
+
+                foreach (BEProjectile Rocket in NewPlayerShots(Scene)) Rocket.GameObject.Active = false;
+                Frame();
+            });
+        }
+
+        [Fact]
         public void EnemyBlastHurtsThePlayerMostAtItsCentreAndLessTowardsItsEdge()
         {
             CScene Scene = EnterFirstRoom();

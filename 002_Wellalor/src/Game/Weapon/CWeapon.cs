@@ -251,14 +251,17 @@ namespace Wellalor.Game.Weapon
                     }
                     else
                     {
-                        // Releasing the trigger on a charge weapon fires the stored charge at
-                        // once, then starts the reload and resets charge so the next press charges
-                        // from zero.
+                        // Releasing the trigger on a charge weapon that is not reloading fires
+                        // the stored charge at once, then starts the reload; charge is reset so the
+                        // next press charges from zero.
                         _ContinuousShotCountCurrent = 0;
                         if (_WeaponEntry.ChargeTime > 0f)
                         {
-                            _Fire();
-                            _ReloadTimeCurrent = _WeaponEntry.ReloadTime;
+                            if (_ReloadTimeCurrent == 0f)
+                            {
+                                _Fire();
+                                _ReloadTimeCurrent = _WeaponEntry.ReloadTime;
+                            }
                             _ChargeTimeCurrent = 0f;
 
                             if (_ChargeEffectObj != null)
