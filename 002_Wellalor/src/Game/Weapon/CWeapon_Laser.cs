@@ -37,7 +37,7 @@ namespace Wellalor.Game.Weapon
         public int NumberOfBeams
         {
             get { return _NumberOfBeams; }
-            set { _NumberOfBeams = value; }
+            set { _NumberOfBeams = value; InitializeBeams(); }
         }
 
         public CWeapon		            Weapon                  { get { return _Weapon; } }
