@@ -325,12 +325,12 @@ namespace Wellalor.Game.Weapon
             // get nearby objects
             _SortOrigin = Position;
             Rectangle search_rect = new Rectangle();
-            // The search square has side Range centred on Position, so its corners reach only
-            // about 0.71 Range, while the circle test below allows up to Range.
-            search_rect.X = (int)(Position.X - (Range * 0.5f));
-            search_rect.Y = (int)(Position.Y - (Range * 0.5f));
-            search_rect.Width = (int)Range;
-            search_rect.Height = (int)Range;
+            // The search square has side 2 Range centred on Position, so it covers the whole
+            // circle of radius Range tested below.
+            search_rect.X = (int)(Position.X - Range);
+            search_rect.Y = (int)(Position.Y - Range);
+            search_rect.Width = (int)(Range * 2);
+            search_rect.Height = (int)(Range * 2);
 
             List<CGameObject> nearby = new List<CGameObject>();
             _Weapon.CharacterBehavior.GameObject.Scene.PhysicsGatherGameObjects( search_rect, nearby );
@@ -395,10 +395,10 @@ namespace Wellalor.Game.Weapon
             // get nearby objects
             _SortOrigin = Position;
             Rectangle search_rect = new Rectangle();
-            search_rect.X = (int)(Position.X - (Range * 0.5f));
-            search_rect.Y = (int)(Position.Y - (Range * 0.5f));
-            search_rect.Width = (int)Range;
-            search_rect.Height = (int)Range;
+            search_rect.X = (int)(Position.X - Range);
+            search_rect.Y = (int)(Position.Y - Range);
+            search_rect.Width = (int)(Range * 2);
+            search_rect.Height = (int)(Range * 2);
 
             List<CGameObject> nearby = new List<CGameObject>();
             _Weapon.CharacterBehavior.GameObject.Scene.PhysicsGatherGameObjects( search_rect, nearby );
