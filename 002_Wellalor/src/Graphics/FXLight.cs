@@ -259,7 +259,7 @@ namespace Wellalor.Graphics
 
                     // Turns around at whichever of energy or range passes its end first. It can
                     // overshoot by one step and is not clamped back.
-                    if (_CurrentEnergy > _EnergyPulse || _CurrentRange > _RangePulse)
+                    if ((_CurrentEnergy - _EnergyPulse) * DiffEnergy > 0 || (_CurrentRange - _RangePulse) * DiffRange > 0)
                         _PulseDirection = !_PulseDirection;
                 }
                 else
@@ -267,7 +267,7 @@ namespace Wellalor.Graphics
                     _CurrentEnergy -= DiffEnergy;
                     _CurrentRange -= DiffRange;
 
-                    if (_CurrentEnergy < _Energy || _CurrentRange < _Range)
+                    if ((_CurrentEnergy - _Energy) * DiffEnergy < 0 || (_CurrentRange - _Range) * DiffRange < 0)
                         _PulseDirection = !_PulseDirection;
                 }
             }
@@ -360,7 +360,7 @@ namespace Wellalor.Graphics
                     // Rotates around the tip and only then moves to Position, so the cone pivots
                     // at the light and not the world origin.
                     _VertexArray[i].Position = MathHelper.RotatePoint(_VertexArray[i].Position, (_SpotDirectionAngle) * MathHelper.DegreesToRadians);
-                    _VertexArray[i].Position = _VertexArray[i].Position + new Vector3(Position.X, Position.Y, 0) + new Vector3(ParallaxOffset.X, ParallaxOffset.Y, 0);
+                    _VertexArray[i].Position = _VertexArray[i].Position + new Vector3(Position.X, Position.Y, _Depth) + new Vector3(ParallaxOffset.X, ParallaxOffset.Y, 0);
                 }
             }
         }
