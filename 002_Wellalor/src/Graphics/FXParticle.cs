@@ -635,15 +635,15 @@ namespace Wellalor.Graphics
           }
 
           // A lerp factor of 1 returns NewPosition, so this sets _Position to the new position.
+          Vector2 PreviousPosition = _Position;
           _Position = Vector2.Lerp( _Position, NewPosition, 1.0f );
 
 
           // spawn a few particles
           if ( Spawn > 0 )
           {
-              // Because _Position was already set to NewPosition above, the inherited term here is
-              // zero.
-              Vector2 InitialVelocity = _SpawnVelocity + ( ( NewPosition - _Position ) * ElapsedTime * _SpawnVelocityInherit );
+              // The inherited term uses the emitter position from before it was updated above.
+              Vector2 InitialVelocity = _SpawnVelocity + ( ( NewPosition - PreviousPosition ) * ElapsedTime * _SpawnVelocityInherit );
               for ( int i = 0; i < Spawn; i++ )
               {
                   // Spawning reuses slots in ring order, so once the pool is full the oldest slot
@@ -732,7 +732,7 @@ namespace Wellalor.Graphics
               CurrentParticle.LinearVelocity += ElapsedDrift;
 
               // update twist
-              CurrentParticle.AngularPosition += CurrentParticle.AngularVelocity;
+              CurrentParticle.AngularPosition += CurrentParticle.AngularVelocity * ElapsedTime;
 
               // update position
               if ( _StaticPosition )
