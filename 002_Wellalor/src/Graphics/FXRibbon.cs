@@ -161,7 +161,10 @@ namespace Wellalor.Graphics {
 				// Changing Length restarts the ribbon at its current position, resizing both
 				// arrays and clearing progress.
 				_Length = MathHelper.Clamp(value, 2, 2000);
+				bool WasCloned = _Cloned;
+				_Cloned = false;
 				Start(_Position);
+				_Cloned = WasCloned;
 			}
 		}
 		private int _Length = 10;
@@ -349,7 +352,7 @@ namespace Wellalor.Graphics {
 		private bool _Cloned = false;
 
 		public void Start(Vector2 Position) {
-			// A ribbon filled by CloneFrom keeps the copied state; Start, including the one the
+			// A ribbon filled by CloneFrom keeps the copied state; Start, except the one the
 			// Length setter calls, then does nothing.
 			if (_Cloned) return;
 
