@@ -497,8 +497,8 @@ namespace Wellalor.Graphics
 
                     int ColorIndex = 0;
 
-                    // Char still holds '^' at this point, so this test never passes. Only the
-                    // digit read below is used, so codes give indexes from 0 to 9.
+                    // The first digit of the code is read here; a second digit may follow below.
+                    Char = Text[TextIndex];
                     if (Char >= '0' && Char <= '9')
                     {
                         ColorIndex += CharToDigit (Char);
