@@ -91,7 +91,6 @@ namespace Wellalor.Graphics
        /// ClearDrawLists at the end of EndScene.
        /// </summary>
        static private List<SDrawCall> _DrawCallList = new List<SDrawCall>();
-       static private List<SDrawCall> _DrawBackgroundCallList = new List<SDrawCall>();
        static private List<SDrawCall> _DrawCallListHud = new List<SDrawCall>();
        static private bool _UserInterface = false;
 
@@ -470,8 +469,7 @@ namespace Wellalor.Graphics
 
         /// <summary>
         /// Area gives the destination position and size, and the whole texture or SourceArea is
-        /// stretched across it. Origin is in destination pixels, not texture pixels. A Background
-        /// blend mode is routed to the main list here, not the background list.
+        /// stretched across it. Origin is in destination pixels, not texture pixels.
         /// </summary>
         static public void AddSprite(EBlendMode BlendMode, Texture2D Texture, Rectangle Area, Rectangle? SourceArea, Color Color, float Rotation, Vector2 Origin, SpriteEffects SpriteEffects, float Depth)
         {
@@ -495,10 +493,10 @@ namespace Wellalor.Graphics
 
             // This is the "world aabb" for culling uses.
             if (
-                MinX + OffsetX > (_CameraFrustum.Right * 1.25) ||
-                MaxX + OffsetX < (_CameraFrustum.Left * 0.75) ||
-                MinY + OffsetY > (_CameraFrustum.Bottom * 1.25) ||
-                MaxY + OffsetY < (_CameraFrustum.Top * 0.75)                
+                MinX + OffsetX > (_CameraFrustum.Right + Math.Abs(_CameraFrustum.Right) * 0.25) ||
+                MaxX + OffsetX < (_CameraFrustum.Left - Math.Abs(_CameraFrustum.Left) * 0.25) ||
+                MinY + OffsetY > (_CameraFrustum.Bottom + Math.Abs(_CameraFrustum.Bottom) * 0.25) ||
+                MaxY + OffsetY < (_CameraFrustum.Top - Math.Abs(_CameraFrustum.Top) * 0.25)                
             )
             {
                 return;
@@ -612,10 +610,10 @@ namespace Wellalor.Graphics
 
             // This is the "world aabb" for culling uses.
             if (
-                MinX + OffsetX > (_CameraFrustum.Right * 1.25) ||
-                MaxX + OffsetX < (_CameraFrustum.Left * 0.75) ||
-                MinY + OffsetY > (_CameraFrustum.Bottom * 1.25) ||
-                MaxY + OffsetY < (_CameraFrustum.Top * 0.75)
+                MinX + OffsetX > (_CameraFrustum.Right + Math.Abs(_CameraFrustum.Right) * 0.25) ||
+                MaxX + OffsetX < (_CameraFrustum.Left - Math.Abs(_CameraFrustum.Left) * 0.25) ||
+                MinY + OffsetY > (_CameraFrustum.Bottom + Math.Abs(_CameraFrustum.Bottom) * 0.25) ||
+                MaxY + OffsetY < (_CameraFrustum.Top - Math.Abs(_CameraFrustum.Top) * 0.25)
             )
             {
                 // We might be rotating, in which case we need to error on the side of caution and check the max circular radius.
@@ -631,10 +629,10 @@ namespace Wellalor.Graphics
                     R = Math.Max(W, H);
 
                     if (
-                        MinX + OffsetX - R > (_CameraFrustum.Right * 1.25) ||
-                        MaxX + OffsetX + R < (_CameraFrustum.Left * 0.75) ||
-                        MinY + OffsetY - R > (_CameraFrustum.Bottom * 1.25) ||
-                        MaxY + OffsetY + R < (_CameraFrustum.Top * 0.75)
+                        MinX + OffsetX - R > (_CameraFrustum.Right + Math.Abs(_CameraFrustum.Right) * 0.25) ||
+                        MaxX + OffsetX + R < (_CameraFrustum.Left - Math.Abs(_CameraFrustum.Left) * 0.25) ||
+                        MinY + OffsetY - R > (_CameraFrustum.Bottom + Math.Abs(_CameraFrustum.Bottom) * 0.25) ||
+                        MaxY + OffsetY + R < (_CameraFrustum.Top - Math.Abs(_CameraFrustum.Top) * 0.25)
                      )                   
                     {
                         return;
@@ -662,11 +660,7 @@ namespace Wellalor.Graphics
             DrawCall.VertexStart = _VertexList.Count;
             DrawCall.VertexCount = 4;   // (TRIANGLE_STRIP)
 
-            // This overload alone sends Background to _DrawBackgroundCallList. Other adders put
-            // Background calls in the main list.
-            if (BlendMode == EBlendMode.Background)
-                _DrawBackgroundCallList.Add(DrawCall);
-            else if (BlendMode != EBlendMode.Hud)
+            if (BlendMode != EBlendMode.Hud)
                 _DrawCallList.Add(DrawCall);
             else
                 _DrawCallListHud.Add(DrawCall);
@@ -1224,6 +1218,7 @@ namespace Wellalor.Graphics
 
             // Sort draw lists.                       
             _DrawCallList.Sort(CompareByDepth);
+            _DrawCallListHud.Sort(CompareByDepth);
                         
             Vector2 ScreenResolutionInverse = new Vector2(1.0f / _Width, 1.0f / _Height);
             Vector2 HalfPixel = ScreenResolutionInverse * 0.5f;
@@ -1495,7 +1490,6 @@ namespace Wellalor.Graphics
             _LightList.Clear();
             _VertexList.Clear();
             _DrawCallList.Clear();
-            _DrawBackgroundCallList.Clear();
             _DrawCallListHud.Clear();
             _LineVertexList.Clear();
             _MaskTriangleList.Clear();         
