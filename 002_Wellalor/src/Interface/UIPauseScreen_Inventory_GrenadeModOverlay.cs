@@ -75,8 +75,8 @@ namespace Wellalor.Interface
         /// </summary>
         private int _ScrollOffset           = 0;    // Offset to move all of the rows by
         /// <summary>
-        /// Only this value moves items in _LayoutItems; _ScrollOffset is computed there but this
-        /// file never copies it across.
+        /// Only this value moves items in _LayoutItems; _ScrollOffset is computed there and Update
+        /// copies it across.
         /// </summary>
         private int _ScrollOffsetCurrent    = 0;    // Actual value sent to LayoutItems, because lerps are cool
 
@@ -213,10 +213,10 @@ namespace Wellalor.Interface
             int RowCount = (GetItemCount() / 3);
 
             // Integer division drops a partial last row, so 7 items give RowCount 2. With fewer
-            // than 6 items the upper bound falls below zero, and that branch then sets the row to
-            // a negative value.
+            // than 6 items the upper bound falls below zero, and the lower bound then raises the
+            // row back to zero.
+            if (_ScrollOffsetRow > (RowCount - 2)) _ScrollOffsetRow = (RowCount - 2);
             if (_ScrollOffsetRow < 0) _ScrollOffsetRow = 0;
-            else if (_ScrollOffsetRow > (RowCount - 2)) _ScrollOffsetRow = (RowCount - 2);
 
             // Each row scrolled moves the grid up one item height.
             _ScrollOffset = _ScrollOffsetRow * -_ItemHeight;
@@ -337,6 +337,11 @@ namespace Wellalor.Interface
                     }
                 }
             }
+
+            // Apply the current scroll row to the item positions
+            _LayoutItems();
+            _ScrollOffsetCurrent = _ScrollOffset;
+            _LayoutItems();
 
             // Update our stuff based on our current selection
             if (_SelectedItemIndex != OldSelectedItemIndex)
