@@ -1135,7 +1135,9 @@ namespace Wellalor.Interface
             foreach (string portalroom in CurrentRoom._ConnectedRooms)
             {
                 //On loop,dont' reexamine paths.
-                CRoom _PortalRoom = _RoomDictionary[portalroom];
+                CRoom _PortalRoom;
+                if (!_RoomDictionary.TryGetValue(portalroom, out _PortalRoom))
+                    continue;
 
                 if (_ExaminedList.Contains(_PortalRoom))
                     continue;
@@ -1159,6 +1161,7 @@ namespace Wellalor.Interface
                             //If a room eventually gets us there, add it to the path and tell the previous room it exists.
                             _CurrentPath.Add(CurrentRoom);
                             success = true;
+                            break;
                         }
                         else //Decrement search length
                         {
