@@ -221,7 +221,7 @@ namespace Wellalor.Interface
                 {
                     // Completed objectives cannot be assigned. Pressing select on one does nothing
                     // and plays no sound.
-                    if (!Globals.PlayerState.GetObjectiveByNum(_CurrentObjectiveSelection).Completed)
+                    if (Globals.PlayerState.QuestObjectiveList.Count > 0 && !Globals.PlayerState.GetObjectiveByNum(_CurrentObjectiveSelection).Completed)
                     {
                         Globals.PlayerState.SetCurrentSelectedQuestObjective(_CurrentObjectiveSelection, Globals.PlayerState.QuestObjectiveList[_CurrentObjectiveSelection].ID);
                         if (Globals.MenuItemConfirm != null)
@@ -298,7 +298,8 @@ namespace Wellalor.Interface
 
                 // A zero-size target at the checkbox position. SetSelectorAreaTarget grows it into
                 // a 140×140 frame.
-                SetSelectorAreaTarget(new Rectangle((int)_ObjectivePos[_CurrentObjectiveSelection].X, (int)_ObjectivePos[_CurrentObjectiveSelection].Y, 0, 0));
+                if (_ObjectivePos.Count > 0)
+                    SetSelectorAreaTarget(new Rectangle((int)_ObjectivePos[_CurrentObjectiveSelection].X, (int)_ObjectivePos[_CurrentObjectiveSelection].Y, 0, 0));
                 UpdateSelectorArea();
             }
             // Runs a second fade step on the same frame, so a visible tab with quests fades in at
