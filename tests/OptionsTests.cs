@@ -91,6 +91,13 @@ namespace Wellalor.Tests
                 Restarted.LoadControlMapFile();
                 Assert.Equal(Globals.ControlManager.InputMapList, Restarted.InputMapList);
                 Assert.Equal(MouseButtons.Left, Restarted.InputMapList[Shoot].MouseButton);
+
+                // A map file cut short (here to nothing) loads as it is; the defaults still come back.
+                Globals.SaveManager.OpenUserFileForSave("ControlMap.prop").Close();
+                Restarted.LoadControlMapFile();
+                Assert.Empty(Restarted.InputMapList);
+                Restarted.ResetDefaults();
+                Assert.Equal(Globals.ControlManager.InputMapList, Restarted.InputMapList);
             }
             finally
             {

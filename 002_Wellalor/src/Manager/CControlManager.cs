@@ -1075,6 +1075,7 @@ namespace Wellalor.Manager
         /// </summary>
         public void ResetDefaults()
         {
+            _InputMapList = new SInputMap[14];
             SetInputMap();
         }
         
