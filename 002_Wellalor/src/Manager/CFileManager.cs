@@ -19,7 +19,7 @@ namespace Wellalor.Manager
         {
             /// <summary>
             /// These are lowercased path segments with "." removed and ".." already applied against
-            /// the earlier ones.
+            /// the earlier ones. A ".." with nothing before it to undo is kept as a segment.
             /// </summary>
             private List<string> _NodeList = new List<string>();
 
@@ -36,7 +36,7 @@ namespace Wellalor.Manager
                     if (Path[i] == '\\')
                     {
                         // Check for up and current directory operators.
-                        if (tempNode == "..")
+                        if (tempNode == ".." && _NodeList.Count > 0 && _NodeList[_NodeList.Count - 1] != "..")
                             _NodeList.RemoveAt(_NodeList.Count - 1);
                         else if (tempNode == ".")
                         { }
