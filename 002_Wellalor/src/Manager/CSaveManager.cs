@@ -671,7 +671,8 @@ namespace Wellalor.Manager
 				if (MemoryStream.FileName.ToLower() == File)
 					{
 					Globals.Console.Print("  Done, found an existing staged file.", Color.Yellow);
-					// Only the position is reset here, and the existing contents are kept.
+					// The existing contents are discarded and the position is reset.
+					MemoryStream.SetLength( 0 );
 					MemoryStream.Position = 0;
 					return MemoryStream;
 					}
