@@ -290,6 +290,10 @@ namespace Wellalor
                 // differ by 340 degrees instead of 20.
                 ConeRotation += 6.2831855f;
             }
+            else if (ConeAxis.X < 0 && ConeAxis.Y > 0 && OriginToCenter.X < 0 && OriginToCenter.Y < 0)
+            {
+                ConeRotation -= 6.2831855f;
+            }
 
             float AngleOff = CenterRotation - ConeRotation;
             // Clamps the offset to +/-ConeAngle, so the returned axis points at the rectangle
