@@ -66,7 +66,7 @@ namespace Wellalor.Data
                     {
                         if (Property.PropertyType == typeof(float))
                         {
-                            Property.SetValue(Object, (float)PropertyStream.Value_Float32, null);
+                            Property.SetValue(Object, PropertyStream.Value_Float32, null);
                         }
                         else if (Property.PropertyType == typeof(int))
                         {

@@ -180,7 +180,7 @@ namespace Wellalor.Game
                 // Each set re-wraps the text to a 600-wide panel and stores the line count, so
                 // layout code reads QuestNameWordWrapped without wrapping every frame.
                 QuestNameWordWrapped = Wellalor.Graphics.InterfaceDrawer.DoWordWrap(
-                    _QuestName, (float)600, Globals.FontNormal, (float)1, ref QuestNameLineCount);
+                    _QuestName, 600f, Globals.FontNormal, 1f, ref QuestNameLineCount);
             }
         }
         public string QuestNameWordWrapped = null;
@@ -198,7 +198,7 @@ namespace Wellalor.Game
                 _QuestDescription = value;
 
                 QuestDescriptionWordWrapped = Wellalor.Graphics.InterfaceDrawer.DoWordWrap(
-                    _QuestDescription, (float)600, Globals.FontNormal, (float)1, ref QuestDescriptionLineCount);
+                    _QuestDescription, 600f, Globals.FontNormal, 1f, ref QuestDescriptionLineCount);
             }
         }
         public string QuestDescriptionWordWrapped;
@@ -1105,7 +1105,7 @@ namespace Wellalor.Game
                     _QuestName = value;
 
                     QuestNameWordWrapped = Wellalor.Graphics.InterfaceDrawer.DoWordWrap(
-                        _QuestName, (float)600, Globals.FontNormal, (float)1, ref QuestNameLineCount);
+                        _QuestName, 600f, Globals.FontNormal, 1f, ref QuestNameLineCount);
                 }
             }
             public string QuestNameWordWrapped = null;
@@ -1123,7 +1123,7 @@ namespace Wellalor.Game
                     _QuestDescription = value;
 
                     QuestDescriptionWordWrapped = Wellalor.Graphics.InterfaceDrawer.DoWordWrap(
-                        _QuestDescription, (float)600, Globals.FontNormal, (float)1, ref QuestDescriptionLineCount);
+                        _QuestDescription, 600f, Globals.FontNormal, 1f, ref QuestDescriptionLineCount);
                 }
             }
             public string QuestDescriptionWordWrapped;
@@ -1290,7 +1290,7 @@ namespace Wellalor.Game
                     // Setting Name re-wraps it for a 600-wide panel and stores the line count for
                     // layout; Description does the same.
                     NameWordWrapped = Wellalor.Graphics.InterfaceDrawer.DoWordWrap(
-                        _Name, (float)600, Globals.FontBoldGlow, (float)1, ref NameLineCount);
+                        _Name, 600f, Globals.FontBoldGlow, 1f, ref NameLineCount);
                 }
             }
             public string NameWordWrapped = null;
@@ -1308,7 +1308,7 @@ namespace Wellalor.Game
                     _Description = value;
 
                     DescriptionWordWrapped = Wellalor.Graphics.InterfaceDrawer.DoWordWrap(
-                        _Description, (float)600, Globals.FontNormal, (float)1, ref DescriptionLineCount);
+                        _Description, 600f, Globals.FontNormal, 1f, ref DescriptionLineCount);
                 }
             }
             public string DescriptionWordWrapped;

@@ -222,7 +222,7 @@ namespace Wellalor.Game
             if (Globals.DrawDebug)
             {
                 //draw collision detection area.
-                SceneDrawer.AddRectangle((Rectangle)CollisionBoxA, Color.Cyan);
+                SceneDrawer.AddRectangle(CollisionBoxA, Color.Cyan);
                 SceneDrawer.AddLine(new Vector2(CollisionBoxA.Center.X, CollisionBoxA.Top), new Vector2(CollisionBoxA.Center.X, CollisionBoxA.Bottom), Color.Cyan);
             }
 

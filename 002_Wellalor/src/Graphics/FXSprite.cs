@@ -120,10 +120,10 @@ namespace Wellalor.Graphics
                 // Scale is not applied; the rectangle is the frame's size shifted by the position
                 // minus the origin.
                 return new Rectangle(
-                    (int)(this.PositionX - this.OriginX) + (int)(Position.X),
-                    (int)(this.PositionY - this.OriginY) + (int)(Position.Y),
-                    (int)(this.SizeX),
-                    (int)(this.SizeY));
+                    (this.PositionX - this.OriginX) + (int)(Position.X),
+                    (this.PositionY - this.OriginY) + (int)(Position.Y),
+                    this.SizeX,
+                    this.SizeY);
             }
             /// <summary>
             /// Returns sprite effects constructed from the flags.

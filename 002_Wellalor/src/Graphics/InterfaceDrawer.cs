@@ -909,7 +909,7 @@ namespace Wellalor.Graphics
 
             Draw (SpriteBatch, BlockTex, Position, BackgroundColor);
 
-            Rectangle WindowRect = new Rectangle ((int)Position.X, (int)Position.Y, (int)BlockTex.Width, (int)BlockTex.Height);
+            Rectangle WindowRect = new Rectangle ((int)Position.X, (int)Position.Y, BlockTex.Width, BlockTex.Height);
             Rectangle Result = WindowRect;
             float TX = 30;
 
@@ -966,7 +966,7 @@ namespace Wellalor.Graphics
 
                 // The +1 shifts every pixel one column to the right. Together with the extra size,
                 // this keeps the rightmost point at x = 2 * radius in range.
-                data[(int)(y * outerRadius + x + 1)] = Color.White;
+                data[y * outerRadius + x + 1] = Color.White;
             }
 
             texture.SetData (data);

@@ -809,7 +809,7 @@ namespace Wellalor.Interface
 				Rectangle SourceRect = new Rectangle();
 				SourceRect.X = 0;
 				SourceRect.Y = 0;
-				SourceRect.Width = (int)(_HealthBar.Texture.Width);
+				SourceRect.Width = _HealthBar.Texture.Width;
 				SourceRect.Height = _HealthBar.Texture.Height;
 
 				Rectangle DestRect = new Rectangle();
@@ -831,7 +831,7 @@ namespace Wellalor.Interface
 				Rectangle SourceRect = new Rectangle();
 				SourceRect.X = 0;
 				SourceRect.Y = 0;
-				SourceRect.Width = (int)(_HealthBar.Texture.Width);
+				SourceRect.Width = _HealthBar.Texture.Width;
 				SourceRect.Height = _HealthBar.Texture.Height;
 
 				Rectangle DestRect = new Rectangle();

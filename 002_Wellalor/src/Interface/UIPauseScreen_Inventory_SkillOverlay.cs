@@ -180,7 +180,7 @@ public class UIPauseScreen_Inventory_SkillOverlay : IUserInterface
             }
         }
 
-        int totRows = (int)(_NumRows);
+        int totRows = _NumRows;
         if (_ScrollOffsetRow < 0) _ScrollOffsetRow = 0;
         else if (_ScrollOffsetRow > (totRows - 2)) _ScrollOffsetRow = totRows - 2;
         // Only _ScrollOffsetCurrent affects layout; this value is computed here but not applied.

@@ -601,7 +601,7 @@ namespace Wellalor.Manager
 				// write.
 				MemoryStream.Position = 0;
 				byte[] Buffer = new byte[MemoryStream.Length];
-				MemoryStream.Read( Buffer, 0, (int)Buffer.Length );
+				MemoryStream.Read( Buffer, 0, Buffer.Length );
 				StreamOut.Write( Buffer, 0, Buffer.Length );
 
 				StreamOut.Close();

@@ -288,7 +288,7 @@ namespace Wellalor.Game.AI_Modules
 					// The vertical test depends on the sign of AssaultVector.Y. A downward or flat
 					// charge needs the target at least 200 units below. An upward or flat charge
 					// needs it at most 200 units below.
-					if (((double)_AssaultVector.Y >= 0.0 && _TargetObj.CenterWorld.Y - 200f - tController.GameObject.CenterWorld.Y >= 0f) || ((double)_AssaultVector.Y <= 0.0 && _TargetObj.CenterWorld.Y - tController.GameObject.CenterWorld.Y <= 200f))
+					if ((_AssaultVector.Y >= 0f && _TargetObj.CenterWorld.Y - 200f - tController.GameObject.CenterWorld.Y >= 0f) || (_AssaultVector.Y <= 0f && _TargetObj.CenterWorld.Y - tController.GameObject.CenterWorld.Y <= 200f))
 					{
 						// AssaultVector.X holds the rightward speed, so it is negated for a left
 						// charge.
@@ -309,7 +309,7 @@ namespace Wellalor.Game.AI_Modules
 						_OriginalCollisionWidth.Y = tController.GameObject.CollisionBox.Width;
 					}
 				}
-				else if (num < 0f && num > -_AssaultDistance && _TargetObj.LocationWorld.Y >= tController.GameObject.LocationWorld.Y - _AssaultReach && (((double)_AssaultVector.Y >= 0.0 && _TargetObj.CenterWorld.Y - 200f - tController.GameObject.CenterWorld.Y >= 0f) || ((double)_AssaultVector.Y <= 0.0 && _TargetObj.CenterWorld.Y - tController.GameObject.CenterWorld.Y <= 200f)))
+				else if (num < 0f && num > -_AssaultDistance && _TargetObj.LocationWorld.Y >= tController.GameObject.LocationWorld.Y - _AssaultReach && ((_AssaultVector.Y >= 0f && _TargetObj.CenterWorld.Y - 200f - tController.GameObject.CenterWorld.Y >= 0f) || (_AssaultVector.Y <= 0f && _TargetObj.CenterWorld.Y - tController.GameObject.CenterWorld.Y <= 200f)))
 				{
 					_TempVector.X = _AssaultVector.X;
 					_TempVector.Y = _AssaultVector.Y;

@@ -445,19 +445,19 @@ namespace Wellalor.Game.Behavior
                     if (platform != null)
                     {
                         // The contact point is 60% of the sprite's height below the top.
-                        float objectY = (float)_GameObject.LocationWorld.Y + (float)((float)image.Height * 0.6f);
-                        float platformHeight = platform.GetHeight((float)_GameObject.LocationWorld.X);
+                        float objectY = _GameObject.LocationWorld.Y + image.Height * 0.6f;
+                        float platformHeight = platform.GetHeight(_GameObject.LocationWorld.X);
 
                         // A bounce only happens when the grenade is moving downward after gravity.
                         // The rebound keeps 85% of the speed. With little or no downward speed, it
                         // receives a small upward kick derived from gravity instead.
                         if (objectY >= platformHeight)
-                            if ((float)_GameObject.Velocity.Y + GameObject.Scene.LevelGravity >= 0f)
+                            if (_GameObject.Velocity.Y + GameObject.Scene.LevelGravity >= 0f)
                             {
                                 if (_GameObject.Velocity.Y > 0f)
                                     _GameObject.Velocity.Y = (float)(-_GameObject.Velocity.Y * 0.85);
                                 else
-                                    _GameObject.Velocity.Y = -(GameObject.Scene.LevelGravity * 0.85f) - (float)((float)_GameObject.Velocity.Y + GameObject.Scene.LevelGravity);
+                                    _GameObject.Velocity.Y = -(GameObject.Scene.LevelGravity * 0.85f) - (_GameObject.Velocity.Y + GameObject.Scene.LevelGravity);
                             }
 
                         PlayGrenadeBounceSFX();
@@ -469,7 +469,7 @@ namespace Wellalor.Game.Behavior
                     // The landing test allows 5 units of tolerance above the obstructor's top. The
                     // branches are checked in order: top, then bottom, then left side, then right
                     // side.
-                    if ((float)_GameObject.Velocity.Y + GameObject.Scene.LevelGravity >= 0f && (_GameObject.CollisionBoxWorld.Bottom >= collisionObject.CollisionBoxWorld.Top - 5 &&
+                    if (_GameObject.Velocity.Y + GameObject.Scene.LevelGravity >= 0f && (_GameObject.CollisionBoxWorld.Bottom >= collisionObject.CollisionBoxWorld.Top - 5 &&
                         _GameObject.CollisionBoxWorld.Top <= collisionObject.CollisionBoxWorld.Top))
                     {
                         if (_GameObject.Velocity.Y > 0f)

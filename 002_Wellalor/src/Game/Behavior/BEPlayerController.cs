@@ -3683,7 +3683,7 @@ namespace Wellalor.Game.Behavior
             parasiteBullet.Location = this._GameObject.Location + new Vector2(aimDir.X * 50f, aimDir.Y * 50f);
             parasiteBullet.Velocity = aimDir * fwdOffset;
             BEStaticSprite pbsp = new BEStaticSprite(parasiteBullet);
-            parasiteBullet.RotationRadians = (float)Math.Atan2((double)parasiteBullet.Velocity.Y, (double)parasiteBullet.Velocity.X);
+            parasiteBullet.RotationRadians = (float)Math.Atan2(parasiteBullet.Velocity.Y, parasiteBullet.Velocity.X);
             pbsp.Depth = -5;
             pbsp.TextureSource = Globals.BasePlayerStats.ParasiteCoreTexture;
             pbsp.Scale = .5f;

@@ -29,7 +29,7 @@ namespace Wellalor.Game.Database
             _SkillEntryDictionary.Clear();
             for (int i = 0; i < _SkillEntryList.Count; i++)
             {
-                var e = (CSkillEntry)_SkillEntryList[i];
+                var e = _SkillEntryList[i];
                 // Indexer, not Add: a repeated ID overwrites instead of throwing, so the list
                 // keeps both and lookup returns the later one.
                 _SkillEntryDictionary[e.ID] = e;
@@ -45,7 +45,7 @@ namespace Wellalor.Game.Database
             ps.Save_List("SkillEntryList", _SkillEntryList.Count);
             for (int i = 0; i < _SkillEntryList.Count; i++)
             {
-                var e = (CSkillEntry)_SkillEntryList[i];
+                var e = _SkillEntryList[i];
                 // Entries write to the raw stream between the list header and end marker; Load
                 // reads them back in this order.
                 e.Save(StreamOut);

@@ -173,7 +173,7 @@ namespace Wellalor.Game.Weapon
                     TempDirection = (_Weapon.Direction) * _Weapon.WeaponEntry.Speed;
                     // Scaling by Speed does not change the angle, so this is just the weapon
                     // direction as an angle for the particle emitters.
-                    float TempRotation = (float)Math.Atan2((double)TempDirection.Y, (double)TempDirection.X);
+                    float TempRotation = (float)Math.Atan2(TempDirection.Y, TempDirection.X);
 
                     foreach (IBehavior IB in MuzzleFlash.BehaviorList)
                     {
@@ -288,7 +288,7 @@ namespace Wellalor.Game.Weapon
                                 GO.Location = _BeamCastInfo[i].RayLocation;
                                 Vector2 TempDirection;
                                 TempDirection = (_Weapon.Direction) * _Weapon.WeaponEntry.Speed;
-                                float TempRotation = (float)Math.Atan2((double)TempDirection.Y, (double)TempDirection.X);
+                                float TempRotation = (float)Math.Atan2(TempDirection.Y, TempDirection.X);
 
                                 foreach (IBehavior IB in GO.BehaviorList)
                                 {
