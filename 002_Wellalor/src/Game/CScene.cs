@@ -823,9 +823,8 @@ namespace Wellalor.Game
             }
 
 
-            foreach (CGameObject SomeObject in GameObjectList)
+            foreach (CGameObject ToDamage in GameObjectList)
             {
-                CGameObject ToDamage = SomeObject;
                 if (ToDamage.CollisionType == ECollisionType.Character)
                 {
                     BECharacter Character = ToDamage.FindBehavior(BECharacter.TypeCode) as BECharacter;

@@ -172,9 +172,8 @@ namespace Wellalor.Game.AI_Modules
 
                             bool checkMove = true;
 
-                            foreach (CGameObject g in tController.GameObject.Scene.GameObjectList)
+                            foreach (CGameObject gOb in tController.GameObject.Scene.GameObjectList)
                             {
-                                CGameObject gOb = g;
                                 Behavior.BEEnemyController bs = gOb.FindBehavior(Behavior.BEEnemyController.TypeCode) as Behavior.BEEnemyController;
                                 if (bs != null)
                                 {
@@ -222,9 +221,8 @@ namespace Wellalor.Game.AI_Modules
 
                             bool checkMove = true;
 
-                            foreach (CGameObject g in tController.GameObject.Scene.GameObjectList)
+                            foreach (CGameObject gOb in tController.GameObject.Scene.GameObjectList)
                             {
-                                CGameObject gOb = g;
                                 Behavior.BEEnemyController bs = gOb.FindBehavior(Behavior.BEEnemyController.TypeCode) as Behavior.BEEnemyController;
                                 if (bs != null)
                                 {
@@ -334,9 +332,8 @@ namespace Wellalor.Game.AI_Modules
 
                         bool checkMove = true;
 
-                        foreach (CGameObject g in tController.GameObject.Scene.GameObjectList)
+                        foreach (CGameObject gOb in tController.GameObject.Scene.GameObjectList)
                         {
-                            CGameObject gOb = g;
                             Behavior.BENPCController bs = gOb.FindBehavior(Behavior.BENPCController.TypeCode) as Behavior.BENPCController;
                             if (bs != null)
                             {
@@ -371,9 +368,8 @@ namespace Wellalor.Game.AI_Modules
 
                         bool checkMove = true;
 
-                        foreach (CGameObject g in tController.GameObject.Scene.GameObjectList)
+                        foreach (CGameObject gOb in tController.GameObject.Scene.GameObjectList)
                         {
-                            CGameObject gOb = g;
                             Behavior.BENPCController bs = gOb.FindBehavior(Behavior.BENPCController.TypeCode) as Behavior.BENPCController;
                             if (bs != null)
                             {

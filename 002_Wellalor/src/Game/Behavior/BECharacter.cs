@@ -162,9 +162,8 @@ namespace Wellalor.Game.Behavior
                         if (turret != null) turret.AISensors.ClearCurrentTarget();
                         if (_GameObject.Children != null)
                         {
-                            foreach (CGameObject obj in _GameObject.Children)
+                            foreach (CGameObject child in _GameObject.Children)
                             {
-                                CGameObject child = obj;
                                 BECharacter character = child.FindBehavior(BECharacter.TypeCode) as BECharacter;
                                 if (character != null)
                                 {
@@ -209,9 +208,8 @@ namespace Wellalor.Game.Behavior
                         if (turret != null) turret.AISensors.ClearCurrentTarget();
                         if (_GameObject.Children != null)
                         {
-                            foreach (CGameObject obj in _GameObject.Children)
+                            foreach (CGameObject child in _GameObject.Children)
                             {
-                                CGameObject child = obj;
                                 BECharacter character = child.FindBehavior(BECharacter.TypeCode) as BECharacter;
                                 if (character != null)
                                 {

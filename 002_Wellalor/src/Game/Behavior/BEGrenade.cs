@@ -151,9 +151,8 @@ namespace Wellalor.Game.Behavior
                     // A mine only arms once it has come to rest, which OnCollide does by zeroing
                     // its velocity on landing.
                     if (_GameObject.Velocity == Vector2.Zero)
-                        foreach (CGameObject obj in enemyList)
+                        foreach (CGameObject enemyObj in enemyList)
                         {
-                            CGameObject enemyObj = obj;
                             // This is the squared Euclidean distance between centers. For example,
                             // offsets of 3 and 4 give 25, and the square root gives 5.
                             double d = (enemyObj.CenterWorld.X - _GameObject.CenterWorld.X) * (enemyObj.CenterWorld.X - _GameObject.CenterWorld.X) +
@@ -198,9 +197,8 @@ namespace Wellalor.Game.Behavior
 
                 if (_VortexTimer < _VortexLimit)
                 {
-                    foreach (CGameObject obj in enemyList)
+                    foreach (CGameObject enemyObj in enemyList)
                     {
-                        CGameObject enemyObj = obj;
                         BECharacter character = enemyObj.FindBehavior(BECharacter.TypeCode) as BECharacter;
 
                         if (character != null && !character.CheckImmunitiy("vortex"))

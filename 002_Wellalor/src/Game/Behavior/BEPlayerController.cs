@@ -3117,8 +3117,7 @@ namespace Wellalor.Game.Behavior
 
                             foreach (CGameObject enemyGameObject in _GameObject.Scene.GameObjectList)
                             {
-                                CGameObject cgo = enemyGameObject;
-                                BEEnemyController c = cgo.FindBehavior(BEEnemyController.TypeCode) as BEEnemyController;
+                                BEEnemyController c = enemyGameObject.FindBehavior(BEEnemyController.TypeCode) as BEEnemyController;
                                 if (c != null)
                                 {
                                     c.DoDamage(d);

@@ -177,8 +177,6 @@ namespace Wellalor.Game.Weapon
 
                     foreach (IBehavior IB in MuzzleFlash.BehaviorList)
                     {
-                        IBehavior Temp = IB as IBehavior;
-                        
                         if (IB as BEParticle != null)
                             (IB as BEParticle).Particle.InitialAngle = TempRotation;
                     }
@@ -292,8 +290,6 @@ namespace Wellalor.Game.Weapon
 
                                 foreach (IBehavior IB in GO.BehaviorList)
                                 {
-                                    IBehavior Temp = IB as IBehavior;
-
                                     if (IB as BEParticle != null)
                                         (IB as BEParticle).Particle.InitialAngle = TempRotation;
                                 }

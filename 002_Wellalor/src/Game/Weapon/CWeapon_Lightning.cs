@@ -84,8 +84,7 @@ namespace Wellalor.Game.Weapon
 
 					foreach ( IBehavior behavior in MuzzleFlash.BehaviorList )
 					{
-						IBehavior ibehavior = (IBehavior)behavior;
-						BEParticle bep = ibehavior as BEParticle;
+						BEParticle bep = behavior as BEParticle;
 						if ( bep != null )
 						{
 							bep.Particle.InitialAngle = new_angle;
@@ -102,8 +101,7 @@ namespace Wellalor.Game.Weapon
 
 					foreach ( IBehavior behavior in MuzzleParticle.BehaviorList )
 					{
-						IBehavior ibehavior = (IBehavior)behavior;
-						BEParticle bep = ibehavior as BEParticle;
+						BEParticle bep = behavior as BEParticle;
 						if ( bep != null )
 						{
 							bep.Particle.InitialAngle = new_angle;

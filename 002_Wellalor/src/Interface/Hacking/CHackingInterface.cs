@@ -401,9 +401,8 @@ namespace Wellalor.Interface.Hacking
             if (_TargetDoor != null)
             {
                 usedScene = _TargetDoor.GameObject;
-                foreach (CGameObject itemObj in _TargetDoor.GameObject.Scene.GameObjectList)
+                foreach (CGameObject gameObject in _TargetDoor.GameObject.Scene.GameObjectList)
                 {
-                    CGameObject gameObject = itemObj as CGameObject;
                     if (gameObject.Name == "EnemySpawn")
                         enemySpawns.Add(gameObject);
                 }
@@ -411,9 +410,8 @@ namespace Wellalor.Interface.Hacking
             else if (_TargetConsole != null)
             {
                 usedScene = _TargetConsole.GameObject;
-                foreach (CGameObject itemObj in _TargetConsole.GameObject.Scene.GameObjectList)
+                foreach (CGameObject gameObject in _TargetConsole.GameObject.Scene.GameObjectList)
                 {
-                    CGameObject gameObject = itemObj as CGameObject;
                     if (gameObject.Name == "EnemySpawn")
                         enemySpawns.Add(gameObject);
                 }
@@ -421,9 +419,8 @@ namespace Wellalor.Interface.Hacking
             else if (_TargetHackable != null)
             {
                 usedScene = _TargetHackable.GameObject;
-                foreach (CGameObject itemObj in _TargetHackable.GameObject.Scene.GameObjectList)
+                foreach (CGameObject gameObject in _TargetHackable.GameObject.Scene.GameObjectList)
                 {
-                    CGameObject gameObject = itemObj as CGameObject;
                     if (gameObject.Name == "EnemySpawn")
                         enemySpawns.Add(gameObject);
                 }
