@@ -275,9 +275,8 @@ namespace Wellalor.Interface
                 if (Globals.ControlManager.GetInputPressed(CControlManager.EInput.MenuLeft))
                 {
                     if (Globals.MenuItemSelect != null) Globals.MenuItemSelect.Play();
-                    // Despite the name, this is the column (0 to 2).
-                    int RowIndex = _SelectedItemIndex % 3;
-                    if (RowIndex != 0) // Not the first column
+                    int ColumnIndex = _SelectedItemIndex % 3;
+                    if (ColumnIndex != 0) // Not the first column
                     {
                         _SelectedItemIndex -= 1;
                     }
@@ -286,8 +285,8 @@ namespace Wellalor.Interface
                 if (Globals.ControlManager.GetInputPressed(CControlManager.EInput.MenuRight))
                 {
                     if (Globals.MenuItemSelect != null) Globals.MenuItemSelect.Play();
-                    int RowIndex = _SelectedItemIndex % 3;
-                    if (RowIndex != 2) // Not the last column
+                    int ColumnIndex = _SelectedItemIndex % 3;
+                    if (ColumnIndex != 2) // Not the last column
                     {
                         _SelectedItemIndex += 1;
                         // Keeps Right from stepping past the last item in a short final row.

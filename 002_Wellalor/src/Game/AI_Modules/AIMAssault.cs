@@ -39,7 +39,7 @@ namespace Wellalor.Game.AI_Modules
 
 		private Vector2 _TempVector;
 
-		private Vector2 _OriginalCollisionWidth;
+		private Vector2 _OriginalCollisionXAndWidth;
 
 		private bool _IsAssualting = false;
 
@@ -303,10 +303,8 @@ namespace Wellalor.Game.AI_Modules
 						_HitList.Clear();
 						tController.CharacterBehavior.PlayAssaultSEffect();
 						// The box X and Width are stored here so StopAssault can restore them.
-						// _OriginalCollisionWidth packs X into its X field and Width into its Y
-						// field.
-						_OriginalCollisionWidth.X = tController.GameObject.CollisionBox.X;
-						_OriginalCollisionWidth.Y = tController.GameObject.CollisionBox.Width;
+						_OriginalCollisionXAndWidth.X = tController.GameObject.CollisionBox.X;
+						_OriginalCollisionXAndWidth.Y = tController.GameObject.CollisionBox.Width;
 					}
 				}
 				else if (num < 0f && num > -_AssaultDistance && _TargetObj.LocationWorld.Y >= tController.GameObject.LocationWorld.Y - _AssaultReach && ((_AssaultVector.Y >= 0f && _TargetObj.CenterWorld.Y - 200f - tController.GameObject.CenterWorld.Y >= 0f) || (_AssaultVector.Y <= 0f && _TargetObj.CenterWorld.Y - tController.GameObject.CenterWorld.Y <= 200f)))
@@ -319,8 +317,8 @@ namespace Wellalor.Game.AI_Modules
 					tController.PlayAnimation("AttackR", 1);
 					_HitList.Clear();
 					tController.CharacterBehavior.PlayAssaultSEffect();
-					_OriginalCollisionWidth.X = tController.GameObject.CollisionBox.X;
-					_OriginalCollisionWidth.Y = tController.GameObject.CollisionBox.Width;
+					_OriginalCollisionXAndWidth.X = tController.GameObject.CollisionBox.X;
+					_OriginalCollisionXAndWidth.Y = tController.GameObject.CollisionBox.Width;
 				}
 			}
 		}
@@ -374,15 +372,15 @@ namespace Wellalor.Game.AI_Modules
 				tController.CollisionBoxes[1].X += (int)_StrikeReach;
 				// The box is restored from the stored X and Width, which undoes the StrikeReach
 				// extension.
-				tController.GameObject.CollisionBox.X = (int)_OriginalCollisionWidth.X;
-				tController.GameObject.CollisionBox.Width = (int)_OriginalCollisionWidth.Y;
+				tController.GameObject.CollisionBox.X = (int)_OriginalCollisionXAndWidth.X;
+				tController.GameObject.CollisionBox.Width = (int)_OriginalCollisionXAndWidth.Y;
 			}
 			else
 			{
 				tController.PlayAnimation("IdleR", 0);
 				tController.CollisionBoxes[1].Width -= (int)_StrikeReach;
-				tController.GameObject.CollisionBox.X = (int)_OriginalCollisionWidth.X;
-				tController.GameObject.CollisionBox.Width = (int)_OriginalCollisionWidth.Y;
+				tController.GameObject.CollisionBox.X = (int)_OriginalCollisionXAndWidth.X;
+				tController.GameObject.CollisionBox.Width = (int)_OriginalCollisionXAndWidth.Y;
 			}
 			// AdjustBoxes is reset so the next charge extends the box again.
 			AdjustBoxes = false;

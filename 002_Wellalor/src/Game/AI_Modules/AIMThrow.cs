@@ -166,7 +166,7 @@ namespace Wellalor.Game.AI_Modules
                     ThrowGrenade.PresistentVector = new Vector2(FiringSolution.X,FiringSolution.Y) * BulletSpeed;
                     // Fuse time scales with horizontal travel time times speed, which is just the
                     // horizontal distance.
-                    ThrowGrenade.ExplosionTimer = FiringSolution.Z * BulletSpeed;
+                    ThrowGrenade.ExplosionLimit = FiringSolution.Z * BulletSpeed;
                     ThrowGrenade.SenseRange = 200;
 
                     BERibbon ThrowRibbon = new BERibbon(ThrowObject);

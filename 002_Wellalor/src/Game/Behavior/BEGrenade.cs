@@ -32,10 +32,10 @@ namespace Wellalor.Game.Behavior
         private float _ExplosionLimit;
 
         /// <summary>
-        /// Despite its name, this property exposes the fuse limit in milliseconds, not the elapsed
-        /// time. Cluster fragments divide it by 5 to get a shorter fuse.
+        /// The fuse limit in milliseconds, not the elapsed time. Cluster fragments divide it by 5
+        /// to get a shorter fuse.
         /// </summary>
-        public float ExplosionTimer { get { return _ExplosionLimit; } set { _ExplosionLimit = value; } }
+        public float ExplosionLimit { get { return _ExplosionLimit; } set { _ExplosionLimit = value; } }
 
         private float _ExplosionTimer;
         
@@ -356,7 +356,7 @@ namespace Wellalor.Game.Behavior
                         // cluster again and cannot chain indefinitely.
                         BEGrenade grenadeBehavior = new BEGrenade(obj);
                         grenadeBehavior.PresistentVector = vector;
-                        grenadeBehavior.ExplosionTimer = grenadeBehavior.ExplosionTimer / 5;
+                        grenadeBehavior.ExplosionLimit = grenadeBehavior.ExplosionLimit / 5;
 
                         // Each fragment's behaviors are created first and Start runs last, which
                         // is the order BEGrenade.Start requires.

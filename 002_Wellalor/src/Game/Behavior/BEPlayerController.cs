@@ -3334,7 +3334,7 @@ namespace Wellalor.Game.Behavior
                         g.PresistentVector = tossVec;
                         // Fragments explode in a fifth of the normal grenade fuse time and deal
                         // half of the absorbed damage.
-                        g.ExplosionTimer = g.ExplosionTimer / 5.0f;
+                        g.ExplosionLimit = g.ExplosionLimit / 5.0f;
                         g.Damage = shieldDmg * 0.5f;
 
                         throwble.Start();

@@ -171,7 +171,7 @@ namespace Wellalor.Game.Behavior
             // Gathers the candidates inside the cone. Each one is then tested exactly against the
             // cone below, and only objects that carry an enemy controller count.
             _GameObject.Scene.PhysicsGatherGameObjects(start, rayVector, _SoftAimAngle, gameObjects);
-            Vector2 intersectPoint = Vector2.Zero;
+            Vector2 targetAxis = Vector2.Zero;
             float distance = 0.0f;
             float intersectPercent = 1.0f;
             // If no enemy qualifies, the assisted direction falls back to the unassisted aim.
@@ -182,17 +182,17 @@ namespace Wellalor.Game.Behavior
                 BEEnemyController enemyController = gameObjects[i].FindBehavior(BEEnemyController.TypeCode) as BEEnemyController;
                 if (enemyController != null)
                 {
-                    if (MathHelper.IntersectConeVsRectangle(start, rayVector, _SoftAimAngle, enemyController.GameObject.CollisionBoxWorld, ref intersectPoint, ref distance, ref intersectPercent))
+                    if (MathHelper.IntersectConeVsRectangle(start, rayVector, _SoftAimAngle, enemyController.GameObject.CollisionBoxWorld, ref targetAxis, ref distance, ref intersectPercent))
                     {
                         // Weighs each hit by how closely it lines up with the aim, with the dot
                         // product clamped to 0..1. Because softAmount starts at 0, only a positive
                         // alignment can win. The best-aligned enemy takes the assist, and on a tie
                         // the first one found keeps it.
-                        float fraction = MathHelper.Saturate(Vector2.Dot(_AimVector, Vector2.Normalize(intersectPoint)));
+                        float fraction = MathHelper.Saturate(Vector2.Dot(_AimVector, Vector2.Normalize(targetAxis)));
                         if (fraction > softAmount)
                         {
                             softAmount = fraction;
-                            softAimVector = intersectPoint;
+                            softAimVector = targetAxis;
                         }
                         if (Globals.DrawDebug)
                         {
