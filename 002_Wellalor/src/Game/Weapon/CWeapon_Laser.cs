@@ -430,7 +430,6 @@ namespace Wellalor.Game.Weapon
                 MuzzleParticles = null;
             }
             this.NumberOfBeams = 0;
-            _BeamCastInfo.Clear();
             MuzzleParticles = null;
         }
     }
