@@ -83,8 +83,7 @@ namespace Wellalor.Game.Behavior
 
         /// <summary>
         /// Same setup as the CWeapon_Lightning overload, but it stores a beam emitter instead.
-        /// Update reads _Lightning when a target is hit or a fracture spawns, and this overload
-        /// leaves it unset.
+        /// With no _Lightning, a target that is hit takes _Damage and no fracture spawns.
         /// </summary>
         public void Initialize(BEBeamEmitter ArcBeam, CGameObject Target, Vector2? FixedTarget, Vector2 InitialPosition, Vector2 GeneralDirection, bool tDoTarget, float Damage, float Speed, float Range, int Bounces, int Fractures, List<CGameObject> TargetHistory)
         {
@@ -149,9 +148,9 @@ namespace Wellalor.Game.Behavior
                     BEPlayerController PlayerController = _Target.FindBehavior(BEPlayerController.TypeCode) as BEPlayerController;
                     BEEnemyController EnemyController = _Target.FindBehavior(BEEnemyController.TypeCode) as BEEnemyController;
 
-                    // Damage comes from the weapon entry, not from _Damage, so halving _Damage for
-                    // branches does not change the hit.
-                    CDamageUnit DamageUnit = new CDamageUnit(_Lightning.Weapon.CharacterBehavior, _Lightning.Weapon.CharacterBehavior.Team, _Lightning.Weapon.CharacterBehavior.AllyTeam, _Lightning.Weapon.WeaponEntry.Damage, EDamageType.Energetic, _Lightning.Weapon.WeaponEntry.ArmorPenetrationPercent, _StunTime);
+                    // A lightning arc's damage comes from the weapon entry, not from _Damage, so
+                    // halving _Damage for branches does not change the hit.
+                    CDamageUnit DamageUnit = _Lightning == null ? new CDamageUnit(null, "", "", _Damage, EDamageType.Energetic, 0.0f, _StunTime) : new CDamageUnit(_Lightning.Weapon.CharacterBehavior, _Lightning.Weapon.CharacterBehavior.Team, _Lightning.Weapon.CharacterBehavior.AllyTeam, _Lightning.Weapon.WeaponEntry.Damage, EDamageType.Energetic, _Lightning.Weapon.WeaponEntry.ArmorPenetrationPercent, _StunTime);
 
                     // The player controller is checked first. A target with neither controller
                     // takes no damage but still gets the flash and can still fracture.
@@ -189,7 +188,7 @@ namespace Wellalor.Game.Behavior
                 }
                 
                 // Fractures
-                if (_Target != null)
+                if (_Target != null && _Lightning != null)
                 {
                     // Each branch gets the range left over after this hop. Branching stops once
                     // that range is used up or the bounce count reaches 1.
