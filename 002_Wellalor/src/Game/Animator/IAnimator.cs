@@ -17,6 +17,7 @@ namespace Wellalor.Game.Animator
         {
             if (TypeCode == ANAnimateCharacter.TypeCode) return new ANAnimateCharacter(GameObject);
             else if (TypeCode == ANMoveCharacter.TypeCode) return new ANMoveCharacter(GameObject);
+            else if (TypeCode == ANMoveGameObject.TypeCode) return new ANMoveGameObject(GameObject);
             else return null;
         }
 
