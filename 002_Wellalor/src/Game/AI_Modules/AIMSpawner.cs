@@ -121,6 +121,7 @@ namespace Wellalor.Game.AI_Modules
             PropertyStream.Save_String("SpawnType", _SpawnType);
             PropertyStream.Save_String("SpawnFX", _SpawnSoundFX);
             PropertyStream.Save_Float32x2("SpawnLoc", new float2(_SpawnLoc.X, _SpawnLoc.Y));
+            PropertyStream.Save_Done();
         }
 
         public override void Load(CPropertyStream PropertyStream)

@@ -53,6 +53,7 @@ namespace Wellalor.Game.Behavior
                 PropertyStream.Save_SInt32x4("CollisionBox", new int4(collisionBoxes[i].X, collisionBoxes[i].Y, collisionBoxes[i].Width, collisionBoxes[i].Height));
             }
             PropertyStream.Save_List_Done();
+            PropertyStream.Save_Done();
         }
 
         public override void Load(CPropertyStream PropertyStream)
