@@ -160,7 +160,7 @@ namespace Wellalor.Graphics
                 // defaults.
                 while (PropertyStream.Load())
                 {
-                    if (PropertyStream.Check("TextureSource", PropertyType.String)) _TextureSource = PropertyStream.Value_String;
+                    if (PropertyStream.Check("TextureSource", PropertyType.String)) TextureSource = PropertyStream.Value_String;
                     else if (PropertyStream.Check("Position", PropertyType.SInt32x2)) _Position = PropertyStream.Value_SInt32x2;
                     else if (PropertyStream.Check("Size", PropertyType.SInt32x2)) _Size = PropertyStream.Value_SInt32x2;
                     else if (PropertyStream.Check("Origin", PropertyType.SInt32x2)) _Origin = PropertyStream.Value_SInt32x2;
@@ -485,7 +485,7 @@ namespace Wellalor.Graphics
                     GameObject.Scene.Camera.RotationRadians + GameObject.RotationWorld,
                     pos,
                     this.Scale,
-                    SpriteEffects.None,
+                    frame.GetSpriteEffects(),
                     this.Depth);
             }
         }
