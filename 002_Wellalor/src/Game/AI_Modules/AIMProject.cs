@@ -109,8 +109,7 @@ internal class AIMProject : IAIModule
                 if ((_ExtendDistance.X < 0 && _Extender.Location.X < _Origin.X)
                     || (_ExtendDistance.X > 0 && _Extender.Location.X > _Origin.X))
                 {
-                    // Retraction also divides by ExtendRate; RetractRate is only saved and loaded.
-                    _Extender.Location -= _ExtendDistance * (gameTime.ElapsedGameTime.Milliseconds / _ExtendRate);
+                    _Extender.Location -= _ExtendDistance * (gameTime.ElapsedGameTime.Milliseconds / _RetractRate);
                 }
             }
         }
