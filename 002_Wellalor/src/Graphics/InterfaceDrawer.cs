@@ -907,9 +907,9 @@ namespace Wellalor.Graphics
 
             float Upscale = 0.75f;
 
-            Draw (SpriteBatch, BlockTex, Position, BackgroundColor);
+            Draw (SpriteBatch, BlockTex, Position, null, BackgroundColor, 0.0f, Origin, Scale, SpriteEffects.None, 0.0f);
 
-            Rectangle WindowRect = new Rectangle ((int)Position.X, (int)Position.Y, BlockTex.Width, BlockTex.Height);
+            Rectangle WindowRect = new Rectangle ((int)Position.X, (int)Position.Y, (int)Size.X, (int)Size.Y);
             Rectangle Result = WindowRect;
             float TX = 30;
 
