@@ -171,7 +171,7 @@ namespace Wellalor
             Vector2 SegmentA, Vector2 SegmentB, ref float TRay, ref float TSegment)
         {
             float RayAxisT = 1.0f;
-            float SegmentAxisT = 0.0f;
+            float SegmentAxisT = -1.0f;
 
             Vector2 DirRayOrigin = new Vector2(RayOrigin.X, RayOrigin.Y);
             Vector2 DirRayAxis = new Vector2(RayAxis.X, RayAxis.Y);
@@ -179,8 +179,8 @@ namespace Wellalor
             Vector2 DirSegmentAxis = SegmentB - SegmentA;
 
             // A zero dot product means the ray and segment are parallel (or the segment has zero
-            // length); the defaults TRay = 1 and TSegment = 0 are then returned, which reports a
-            // hit.
+            // length); the defaults TRay = 1 and TSegment = -1 are then returned, which reports no
+            // crossing.
             if (Vector2.Dot(new Vector2(DirSegmentAxis.Y, -DirSegmentAxis.X), DirRayAxis) != 0)
             {
                 float InvDotProduct = Vector2.Dot(new Vector2(DirSegmentAxis.Y, -DirSegmentAxis.X), DirRayAxis);
