@@ -153,7 +153,7 @@ namespace Wellalor.Game.Behavior
                     CDamageUnit DamageUnit = _Lightning == null ? new CDamageUnit(null, "", "", _Damage, EDamageType.Energetic, 0.0f, _StunTime) : new CDamageUnit(_Lightning.Weapon.CharacterBehavior, _Lightning.Weapon.CharacterBehavior.Team, _Lightning.Weapon.CharacterBehavior.AllyTeam, _Lightning.Weapon.WeaponEntry.Damage, EDamageType.Energetic, _Lightning.Weapon.WeaponEntry.ArmorPenetrationPercent, _StunTime);
 
                     // The player controller is checked first. A target with neither controller
-                    // takes no damage but still gets the flash and can still fracture.
+                    // takes no damage but still gets the flash, and a lightning arc can still fracture.
                     if (PlayerController != null)
                         PlayerController.DoDamage(DamageUnit);
                     else if (EnemyController != null)
